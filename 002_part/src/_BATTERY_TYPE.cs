@@ -1,0 +1,19 @@
+using System.CodeDom.Compiler;
+using System.Resources;
+using System.Runtime.CompilerServices;
+using System.Runtime.Versioning;
+using System.Security.Permissions;
+using System.Windows.Forms;
+
+/// <summary>
+/// Values start at 1; a default-initialised field holds 0, which matches no member.
+/// </summary>
+public enum _BATTERY_TYPE : int
+{
+	P4024Ep = 6,
+	U2736Xp = 5,
+	UEv18Xp = 4,
+	U2712Xp = 3,
+	U2412Xp = 2,
+	U112Xp = 1
+}

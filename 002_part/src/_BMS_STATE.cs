@@ -1,0 +1,17 @@
+using System.CodeDom.Compiler;
+using System.Resources;
+using System.Runtime.CompilerServices;
+using System.Runtime.Versioning;
+using System.Security.Permissions;
+using System.Windows.Forms;
+
+/// <summary>
+/// Higher numbers mean worse states, with UNKNOWN above ALARM at 4.
+/// </summary>
+public enum _BMS_STATE
+{
+	UNKNOWN = 4,
+	ALARM = 3,
+	WARNING = 2,
+	NORMAL = 1
+}

@@ -1,0 +1,16 @@
+using System.CodeDom.Compiler;
+using System.Resources;
+using System.Runtime.CompilerServices;
+using System.Runtime.Versioning;
+using System.Security.Permissions;
+using System.Windows.Forms;
+
+/// <summary>
+/// The numbers are ordinal codes, not rates: K_BIT_500 is 3, not 500.
+/// </summary>
+public enum _CAN_BUS_SPEED_TYPE
+{
+	K_BIT_500 = 3,
+	K_BIT_250 = 2,
+	K_BIT_125 = 1
+}

@@ -1,0 +1,15 @@
+using System.CodeDom.Compiler;
+using System.Resources;
+using System.Runtime.CompilerServices;
+using System.Runtime.Versioning;
+using System.Security.Permissions;
+using System.Windows.Forms;
+
+/// <summary>
+/// Zero means the BMS does not control a charger over CAN.
+/// </summary>
+public enum _CHARGER_CONTROL_TYPE
+{
+	BRUSA_CHARGER_BY_BMS = 1,
+	NO_CAN_CHARGER_CONTROL_BY_BMS = 0
+}

@@ -1,0 +1,17 @@
+using System.CodeDom.Compiler;
+using System.Resources;
+using System.Runtime.CompilerServices;
+using System.Runtime.Versioning;
+using System.Security.Permissions;
+using System.Windows.Forms;
+
+/// <summary>
+/// NOT_USED is 0, so an unset value reads as no charge indication.
+/// </summary>
+public enum _CHARGE_INDICATOR_TYPE
+{
+	VARYING_CURRENT = 3,
+	CHARGE_COMPLETE = 2,
+	CHARGE_COMPLETE_LATCHED = 1,
+	NOT_USED = 0
+}

@@ -1,0 +1,15 @@
+using System.CodeDom.Compiler;
+using System.Resources;
+using System.Runtime.CompilerServices;
+using System.Runtime.Versioning;
+using System.Security.Permissions;
+using System.Windows.Forms;
+
+/// <summary>
+/// The default value 0 selects the lowest-SOC policy, not the average.
+/// </summary>
+public enum _SYSTEM_SOC_USE_TYPE
+{
+	SOC_AVERAGE = 1,
+	SOC_LOWEST = 0
+}
