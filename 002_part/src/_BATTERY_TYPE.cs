@@ -10,6 +10,8 @@ using System.Windows.Forms;
 /// </summary>
 public enum _BATTERY_TYPE : int
 {
+	E2_SERIES = 8,
+	UEV_36V = 7,
 	P4024Ep = 6,
 	U2736Xp = 5,
 	UEv18Xp = 4,

@@ -936,10 +936,10 @@ using OrderedPropertyGrid;
     }
 
         /// <summary>
-        /// Only says that conversion from string is possible; ConvertFrom is not overridden, so the
-        /// actual conversion is whatever the base TypeConverter does.
+        /// Says that conversion from string is possible; the conversion is the one of
+        /// UInt32Converter, the type of the property it decorates.
         /// </summary>
-        public class StringToBoolConverter : TypeConverter
+        public class StringToBoolConverter : UInt32Converter
         {
             public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
             {

@@ -6,10 +6,10 @@ using System.Runtime.InteropServices;
 
 /// <summary>
 /// The grid's editor lets the user type the delay as text. Without accepting string here, the grid
-/// would refuse typed input for this property. Only CanConvertFrom is overridden, so the conversion
-/// itself is left to the TypeConverter base.
+/// would refuse typed input for this property. The conversion itself is done by the framework
+/// converter of the property's type, which each of these classes derives from.
 /// </summary>
-public class BmsDelayTypeConverter : TypeConverter
+public class BmsDelayTypeConverter : UInt32Converter
 {
   /// <summary>
   /// MarshalAs U1 only affects how the bool is marshalled to unmanaged callers, as one byte.
@@ -33,7 +33,7 @@ public class BmsDelayTypeConverter : TypeConverter
 /// This converter accepts typed text for the retry count in the same way. The clamp to 1..10 still
 /// happens later, in the property setter.
 /// </summary>
-public class BmsRetryTypeConverter : TypeConverter
+public class BmsRetryTypeConverter : UInt32Converter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -51,7 +51,7 @@ public class BmsRetryTypeConverter : TypeConverter
 /// This converter accepts typed text for the delay between flash commands. The 10..100 msec limit
 /// is applied by the setter, not here.
 /// </summary>
-public class DelayCommandTypeConverter : TypeConverter
+public class DelayCommandTypeConverter : UInt32Converter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -67,11 +67,12 @@ public class DelayCommandTypeConverter : TypeConverter
 
 
 /// <summary>
-/// StringSourceConverter01 through StringSourceConverter33 are identical to each other. Each one
+/// StringSourceConverter01 through StringSourceConverter33 differ only in their base, the framework
+/// converter of the property type they decorate. Each one
 /// reports that string input can be converted and defers every other type to the base class. A
 /// change to one should be repeated in all of them, or they will start to behave differently.
 /// </summary>
-public class StringSourceConverter01 : TypeConverter
+public class StringSourceConverter01 : ByteConverter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -88,7 +89,7 @@ public class StringSourceConverter01 : TypeConverter
 /// Same rule as StringSourceConverter01: string is accepted, and other source types follow the base
 /// class.
 /// </summary>
-public class StringSourceConverter02 : TypeConverter
+public class StringSourceConverter02 : ByteConverter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -104,7 +105,7 @@ public class StringSourceConverter02 : TypeConverter
 /// <summary>
 /// Same as the converters above.
 /// </summary>
-public class StringSourceConverter03 : TypeConverter
+public class StringSourceConverter03 : UInt16Converter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -117,7 +118,7 @@ public class StringSourceConverter03 : TypeConverter
     return CanConvert;
   }
 }
-public class StringSourceConverter04 : TypeConverter
+public class StringSourceConverter04 : UInt16Converter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -130,7 +131,7 @@ public class StringSourceConverter04 : TypeConverter
     return CanConvert;
   }
 }
-public class StringSourceConverter05 : TypeConverter
+public class StringSourceConverter05 : ByteConverter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -143,7 +144,7 @@ public class StringSourceConverter05 : TypeConverter
     return CanConvert;
   }
 }
-public class StringSourceConverter06 : TypeConverter
+public class StringSourceConverter06 : ByteConverter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -156,7 +157,7 @@ public class StringSourceConverter06 : TypeConverter
     return CanConvert;
   }
 }
-public class StringSourceConverter07 : TypeConverter
+public class StringSourceConverter07 : ByteConverter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -169,7 +170,7 @@ public class StringSourceConverter07 : TypeConverter
     return CanConvert;
   }
 }
-public class StringSourceConverter08 : TypeConverter
+public class StringSourceConverter08 : ByteConverter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -182,7 +183,7 @@ public class StringSourceConverter08 : TypeConverter
     return CanConvert;
   }
 }
-public class StringSourceConverter09 : TypeConverter
+public class StringSourceConverter09 : ByteConverter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -195,7 +196,7 @@ public class StringSourceConverter09 : TypeConverter
     return CanConvert;
   }
 }
-public class StringSourceConverter10 : TypeConverter
+public class StringSourceConverter10 : UInt16Converter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -208,7 +209,7 @@ public class StringSourceConverter10 : TypeConverter
     return CanConvert;
   }
 }
-public class StringSourceConverter11 : TypeConverter
+public class StringSourceConverter11 : UInt16Converter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -221,7 +222,7 @@ public class StringSourceConverter11 : TypeConverter
     return CanConvert;
   }
 }
-public class StringSourceConverter12 : TypeConverter
+public class StringSourceConverter12 : UInt16Converter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -238,7 +239,7 @@ public class StringSourceConverter12 : TypeConverter
 /// Same as the converters above. The return value depends only on source_type, and context is never
 /// read.
 /// </summary>
-public class StringSourceConverter13 : TypeConverter
+public class StringSourceConverter13 : UInt16Converter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -252,7 +253,7 @@ public class StringSourceConverter13 : TypeConverter
   }
 }
 
-public class StringSourceConverter14 : TypeConverter
+public class StringSourceConverter14 : UInt16Converter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -266,7 +267,7 @@ public class StringSourceConverter14 : TypeConverter
   }
 }
 
-public class StringSourceConverter15 : TypeConverter
+public class StringSourceConverter15 : UInt16Converter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -279,7 +280,7 @@ public class StringSourceConverter15 : TypeConverter
     return CanConvert;
   }
 }
-public class StringSourceConverter16 : TypeConverter
+public class StringSourceConverter16 : ByteConverter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -293,7 +294,7 @@ public class StringSourceConverter16 : TypeConverter
   }
 }
 
-public class StringSourceConverter17 : TypeConverter
+public class StringSourceConverter17 : UInt16Converter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -306,7 +307,7 @@ public class StringSourceConverter17 : TypeConverter
     return CanConvert;
   }
 }
-public class StringSourceConverter18 : TypeConverter
+public class StringSourceConverter18 : ByteConverter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -319,7 +320,7 @@ public class StringSourceConverter18 : TypeConverter
     return CanConvert;
   }
 }
-public class StringSourceConverter19 : TypeConverter
+public class StringSourceConverter19 : ByteConverter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -332,7 +333,7 @@ public class StringSourceConverter19 : TypeConverter
     return CanConvert;
   }
 }
-public class StringSourceConverter20 : TypeConverter
+public class StringSourceConverter20 : ByteConverter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -345,7 +346,7 @@ public class StringSourceConverter20 : TypeConverter
     return CanConvert;
   }
 }
-public class StringSourceConverter21 : TypeConverter
+public class StringSourceConverter21 : UInt16Converter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -358,7 +359,7 @@ public class StringSourceConverter21 : TypeConverter
     return CanConvert;
   }
 }
-public class StringSourceConverter22 : TypeConverter
+public class StringSourceConverter22 : UInt16Converter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -376,7 +377,7 @@ public class StringSourceConverter22 : TypeConverter
 /// Same as the converters above. It keeps no state, so one instance can serve any number of
 /// properties.
 /// </summary>
-public class StringSourceConverter23 : TypeConverter
+public class StringSourceConverter23 : SByteConverter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -389,7 +390,7 @@ public class StringSourceConverter23 : TypeConverter
     return CanConvert;
   }
 }
-public class StringSourceConverter24 : TypeConverter
+public class StringSourceConverter24 : SByteConverter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -402,7 +403,7 @@ public class StringSourceConverter24 : TypeConverter
     return CanConvert;
   }
 }
-public class StringSourceConverter25 : TypeConverter
+public class StringSourceConverter25 : SByteConverter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -417,7 +418,7 @@ public class StringSourceConverter25 : TypeConverter
 }
 
 
-public class StringSourceConverter26 : TypeConverter
+public class StringSourceConverter26 : SByteConverter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -430,7 +431,7 @@ public class StringSourceConverter26 : TypeConverter
     return CanConvert;
   }
 }
-public class StringSourceConverter27 : TypeConverter
+public class StringSourceConverter27 : SByteConverter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -443,7 +444,7 @@ public class StringSourceConverter27 : TypeConverter
     return CanConvert;
   }
 }
-public class StringSourceConverter28 : TypeConverter
+public class StringSourceConverter28 : SByteConverter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -456,7 +457,7 @@ public class StringSourceConverter28 : TypeConverter
     return CanConvert;
   }
 }
-public class StringSourceConverter29 : TypeConverter
+public class StringSourceConverter29 : UInt16Converter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -469,7 +470,7 @@ public class StringSourceConverter29 : TypeConverter
     return CanConvert;
   }
 }
-public class StringSourceConverter30 : TypeConverter
+public class StringSourceConverter30 : UInt16Converter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -482,7 +483,7 @@ public class StringSourceConverter30 : TypeConverter
     return CanConvert;
   }
 }
-public class StringSourceConverter31 : TypeConverter
+public class StringSourceConverter31 : ByteConverter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -495,7 +496,7 @@ public class StringSourceConverter31 : TypeConverter
     return CanConvert;
   }
 }
-public class StringSourceConverter32 : TypeConverter
+public class StringSourceConverter32 : Int16Converter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
@@ -512,7 +513,7 @@ public class StringSourceConverter32 : TypeConverter
 /// Last of the identical string-accepting converters. A new numbered converter would need the same
 /// body to match the others.
 /// </summary>
-public class StringSourceConverter33 : TypeConverter
+public class StringSourceConverter33 : UInt16Converter
 {
   [return: MarshalAs(UnmanagedType.U1)]
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)

@@ -196,11 +196,11 @@ namespace monitoring_configuration
 
             no_of_batteries = 1;
             no_of_series_batteries = 1;
-            bms_type = _BMS_TYPE.BMS_LV; // low voltage
-            battery_type = _BATTERY_TYPE.LITHIUM_TION_LG_EUROPE;
+            bms_type = _BMS_TYPE.UBmsXpLv; // low voltage
+            battery_type = _BATTERY_TYPE.U112Xp;
             module_interconnect_type = _MODULE_INTERCONNECT_TYPE.SERIES_STRING_IN_PARALLEL;
-            can_bus_speed_type = _CAN_BUS_SPEED_TYPE.CAN_500K;
-            charger_control_type = _CHARGER_CONTROL_TYPE.NO_CHARGER_CONTROL;
+            can_bus_speed_type = _CAN_BUS_SPEED_TYPE.K_BIT_500;
+            charger_control_type = _CHARGER_CONTROL_TYPE.NO_CAN_CHARGER_CONTROL_BY_BMS;
             same_contactor_for_charge_discharge = false;
             discharge_needs_pre_charge = false;
             charge_needs_pre_charge = false;
@@ -218,13 +218,13 @@ namespace monitoring_configuration
             iso_fault_open_contactor = false; 
             number_of_bmses = 1;
             bms_number = 0;
-            vmu_control_type = _VMU_CONTROL_TYPE.NO_VMU_BUS_COM;
+            vmu_control_type = _VMU_CONTROL_TYPE.LISTEN_ONLY_VMU;
             number_of_brusa_chargers_in_parallel = 1;
-            charge_indicator = _CHARGE_INDICATOR_TYPE.ANAVI;
+            charge_indicator = _CHARGE_INDICATOR_TYPE.NOT_USED;
             customer_code = "   ";
             customer_revision = 0;
             on_off_charger_control = false;
-            system_soc_use = _SYSTEM_SOC_USE_TYPE.ROC;
+            system_soc_use = _SYSTEM_SOC_USE_TYPE.SOC_LOWEST;
             can_bus_pc_monitor_enabled = false;
             sanity_error_check_enabled = true;
             power_up_insulation_check_enabled = true;
@@ -1267,20 +1267,20 @@ namespace monitoring_configuration
                                 validation_dictionary.Add("customer_identifier_type", true);
                                 break;
                             case "target_temp":
-                                target_temp = System.Convert.ToByte(child_el.Value.Trim());
+                                target_temp = System.Convert.ToInt16(child_el.Value.Trim());
                                 validation_dictionary.Add("target_temp", true);
                                 break;
                             case "pid_gain":
-                                pid_gain = System.Convert.ToByte(child_el.Value.Trim());
+                                pid_gain = System.Convert.ToInt16(child_el.Value.Trim());
                                 validation_dictionary.Add("pid_gain", true);
                                 break;
                             case "pid_period":
-                                pid_period = System.Convert.ToByte(child_el.Value.Trim());
+                                pid_period = System.Convert.ToInt16(child_el.Value.Trim());
                                 validation_dictionary.Add("pid_period", true);
                                 break;
                             // load PAC ID
                             case "pack_id":
-                                pack_id = System.Convert.ToByte(child_el.Value.Trim());
+                                pack_id = System.Convert.ToUInt16(child_el.Value.Trim());
                                 validation_dictionary.Add("pack_id", true);
                                 break;
                             default:
@@ -1488,7 +1488,7 @@ namespace monitoring_configuration
             this.alarm_current_duration = obj.alarm_current_duration;
             this.shutdown_current_duration = obj.shutdown_current_duration;
             // save set customer type
-            this.customer_identifier_type = obj.customer_identifier_type;
+            this.customer_identifier_type = (_CUSTOMER_IDENTIFIER_TYPE)obj.customer_identifier_type;
             // save target temp
             this.target_temp = obj.target_temp;
             // save pid gain
@@ -1583,7 +1583,7 @@ namespace monitoring_configuration
             obj.alarm_current_duration = this.alarm_current_duration;
             obj.shutdown_current_duration = this.shutdown_current_duration;
             // update customer type
-            obj.customer_identifier_type = this.customer_identifier_type;
+            obj.customer_identifier_type = (global::_CUSTOMER_IDENTIFIER_TYPE)this.customer_identifier_type;
             // update target temp
             obj.target_temp = this.target_temp;
             // update pid gain
@@ -1728,22 +1728,22 @@ namespace monitoring_configuration
                 //
                 // cells in series and in parallel per module, by battery type
                 //
-                if (this.battery_type == _BATTERY_TYPE.LITHIUM_TION_LG_EUROPE)
+                if (this.battery_type == _BATTERY_TYPE.U112Xp)
                 {
                     nseries = 4;
                     nparallel = 30;
                 }
-                else if (this.battery_type == _BATTERY_TYPE.LITHIUM_IRON_PHOSPHATE_LV_EUROPE)
+                else if (this.battery_type == _BATTERY_TYPE.U2736Xp)
                 {
                     nseries = 6;
                     nparallel = 50;
                 }
-                else if (this.battery_type == _BATTERY_TYPE.TESLA)
+                else if (this.battery_type == _BATTERY_TYPE.U2412Xp)
                 {
                     nseries = 4;
                     nparallel = 79;
                 }
-                else if (this.battery_type == _BATTERY_TYPE.ELCAP)
+                else if (this.battery_type == _BATTERY_TYPE.U2712Xp)
                 {
                     nseries = 4;
                     nparallel = 99;
@@ -1778,12 +1778,12 @@ namespace monitoring_configuration
                 //
                 // BMS type
                 //
-                if (this.bms_type == _BMS_TYPE.BMS_LV)
+                if (this.bms_type == _BMS_TYPE.UBmsXpLv)
                 {
                     sw.WriteLine("#define BMS_LV  \r\n");
                     sw.WriteLine("#define HWRev 21 \r\n");
                 }
-                else if (this.bms_type == _BMS_TYPE.BMS_HV)
+                else if (this.bms_type == _BMS_TYPE.UBmsXpHv)
                 {
                     sw.WriteLine("#define BMS_HV \r\n");
                     sw.WriteLine("#define HWRev 22 \r\n");
@@ -1795,15 +1795,15 @@ namespace monitoring_configuration
                 //
                 // CAN Bus Speed type
                 //
-                if (this.can_bus_speed_type == _CAN_BUS_SPEED_TYPE.CAN_125K)
+                if (this.can_bus_speed_type == _CAN_BUS_SPEED_TYPE.K_BIT_125)
                 {
                     sw.WriteLine("#define CANSpeed125K \r\n");
                 }
-                else if (this.can_bus_speed_type == _CAN_BUS_SPEED_TYPE.CAN_250K)
+                else if (this.can_bus_speed_type == _CAN_BUS_SPEED_TYPE.K_BIT_250)
                 {
                     sw.WriteLine("#define CANSpeed250K \r\n");
                 }
-                else if (this.can_bus_speed_type == _CAN_BUS_SPEED_TYPE.CAN_500K)
+                else if (this.can_bus_speed_type == _CAN_BUS_SPEED_TYPE.K_BIT_500)
                 {
                     sw.WriteLine("#define CANSpeed500K \r\n");
                 }
@@ -1829,10 +1829,10 @@ namespace monitoring_configuration
                 //
                 // VMU control type, no VMU manageement, no vmu bus communication
                 //
-                if (this.vmu_control_type == _VMU_CONTROL_TYPE.NO_VMU_BUS_COM)
+                if (this.vmu_control_type == _VMU_CONTROL_TYPE.LISTEN_ONLY_VMU)
                 {
                     sw.WriteLine("#define NoVMUbusCom   \r\n");
-                    if (this.vmu_control_type == _VMU_CONTROL_TYPE.NO_VMU_BUS_COM)
+                    if (this.can_bus_pc_monitor_enabled)
                     {
                         sw.WriteLine("#define EnCANbusPCMonitor      \r\n");
                     }
@@ -1841,7 +1841,7 @@ namespace monitoring_configuration
                         sw.WriteLine("#define DisCANbusPCMonitor      \r\n");
                     }
                 }
-                else if (this.vmu_control_type == _VMU_CONTROL_TYPE.EN_VMU_CAN_COM)
+                else if (this.vmu_control_type == _VMU_CONTROL_TYPE.ACTIVE_MODE_VMU)
                 {
                     sw.WriteLine("#define EnVMUCANCom \r\n");
                 }
@@ -1852,7 +1852,7 @@ namespace monitoring_configuration
                 //
                 // Charger control type, no charger control by the BMS, brusa charger control
                 //
-                if (this.charger_control_type == _CHARGER_CONTROL_TYPE.NO_CHARGER_CONTROL)
+                if (this.charger_control_type == _CHARGER_CONTROL_TYPE.NO_CAN_CHARGER_CONTROL_BY_BMS)
                 {
                     sw.WriteLine("#define NoChargerControl  \r\n");
                 }

@@ -17,9 +17,9 @@ namespace secure
         private const int IV_LENGTH = 16;
         
         //files to be used with full path
-        private const string USERS_FILE = @"\users.txt";
-        private const string SECURE_FILE = @"\secure.txt";
-        private const string LOCATION = @"\permissions";
+        private const string USERS_FILE = "users.txt";
+        private const string SECURE_FILE = "secure.txt";
+        private const string LOCATION = "permissions";
         
         private byte[] key;
         private byte[] iv;
@@ -66,10 +66,10 @@ namespace secure
             try
             {
                 //open users file for reading   
-                fi = File.Open(file_name + USERS_FILE, 
+                fi = File.Open(Path.Combine(file_name, USERS_FILE), 
                     FileMode.Open, FileAccess.Read);
                 //open file where output will be written
-                f_out = File.Open(file_name + SECURE_FILE, 
+                f_out = File.Open(Path.Combine(file_name, SECURE_FILE), 
                     FileMode.Create, FileAccess.Write);
                 
 
@@ -114,7 +114,7 @@ namespace secure
 
             try
             {
-                f_in = File.Open(folder_location + LOCATION + SECURE_FILE, FileMode.Open, FileAccess.Read);
+                f_in = File.Open(Path.Combine(folder_location, LOCATION, SECURE_FILE), FileMode.Open, FileAccess.Read);
                 transform = alg.CreateDecryptor();
                 crypto_in = new CryptoStream(f_in, transform, CryptoStreamMode.Read);
 

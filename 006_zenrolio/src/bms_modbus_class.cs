@@ -313,7 +313,7 @@ namespace zenrolio
         got_expected_response_handler = new System.EventHandler(got_expected_response);
         // With INVALID_CUSTOMER no set-point view is made, so set_config_set_point_view_obj must
         // be called before any fill or update.
-        if (customer_ID != _CUSTOMER_IDENTIFIER_TYPE.INVALID_CUSTOMER)
+        if (customer_ID != _CUSTOMER_IDENTIFIER_TYPE.UNINITIALIZED)
         {
             set_config_set_point_view_obj(customer_ID);
         }
@@ -332,11 +332,11 @@ namespace zenrolio
     /// </summary>
     public void set_config_set_point_view_obj(_CUSTOMER_IDENTIFIER_TYPE customer)
     {
-        if (customer == _CUSTOMER_IDENTIFIER_TYPE.DEFAULT_CUSTOMER)
+        if (customer == _CUSTOMER_IDENTIFIER_TYPE.VALENCE)
         {
             config_set_point_view_obj = new config_set_point_view_class_std();
         }
-        else if (customer == _CUSTOMER_IDENTIFIER_TYPE.CYRAZO_CUSTOMER)
+        else if (customer == _CUSTOMER_IDENTIFIER_TYPE.CYRAZO)
         {
             config_set_point_view_obj = new config_set_point_view_class_cyrazo();
         }
@@ -418,7 +418,7 @@ namespace zenrolio
         config_packet.can_bus_speed = (byte)config_view_obj.can_bus_speed_type;
         config_packet.vmu_type = (byte)config_view_obj.vmu_type;
         config_packet.charger_control = 0;
-        if (config_view_obj.charger_control_type == _CHARGER_CONTROL_TYPE.BRUSA_NLG5)
+        if (config_view_obj.charger_control_type == _CHARGER_CONTROL_TYPE.BRUSA_CHARGER_BY_BMS)
         {
             config_packet.charger_control |= BIT_BRUSA_CHARGER_CONTROL;
         }
@@ -634,11 +634,11 @@ namespace zenrolio
 
         if ((config_packet.charger_control & BIT_BRUSA_CHARGER_CONTROL) > 0)
         {
-            config_view_obj.charger_control_type = _CHARGER_CONTROL_TYPE.BRUSA_NLG5;
+            config_view_obj.charger_control_type = _CHARGER_CONTROL_TYPE.BRUSA_CHARGER_BY_BMS;
         }
         else
         {
-            config_view_obj.charger_control_type = _CHARGER_CONTROL_TYPE.NONE;
+            config_view_obj.charger_control_type = _CHARGER_CONTROL_TYPE.NO_CAN_CHARGER_CONTROL_BY_BMS;
         }
 
         byte temp; 
@@ -786,19 +786,19 @@ namespace zenrolio
 
         if ((config_packet.other_parameters & BIT_SYSTEM_SOC_USE) > 0)
         {
-            config_view_obj.system_soc_use = _SYSTEM_SOC_USE_TYPE.USE;
+            config_view_obj.system_soc_use = _SYSTEM_SOC_USE_TYPE.SOC_AVERAGE;
         }
         else
         {
-            config_view_obj.system_soc_use = _SYSTEM_SOC_USE_TYPE.NOT_USED;
+            config_view_obj.system_soc_use = _SYSTEM_SOC_USE_TYPE.SOC_LOWEST;
         }
         if ((config_packet.other_parameters & BIT_MODULE_INTERCONNECT_TYPE) > 0)
         {
-            config_view_obj.module_interconnect_type = _MODULE_INTERCONNECT_TYPE.SERIES;
+            config_view_obj.module_interconnect_type = _MODULE_INTERCONNECT_TYPE.PARALLEL_STRING_IN_SERIES;
         }
         else
         {
-            config_view_obj.module_interconnect_type = _MODULE_INTERCONNECT_TYPE.PARALLEL;
+            config_view_obj.module_interconnect_type = _MODULE_INTERCONNECT_TYPE.SERIES_STRING_IN_PARALLEL;
         }
 
         if ((config_packet.other_parameters & BIT_INSULATION_CHECK_USED) > 0)
@@ -941,11 +941,11 @@ namespace zenrolio
         // CYRAZO_CUSTOMER.
         if (config_customer_specific_packet.customer_identifier==(UInt16)0)
         {
-            config_set_point_view_obj.customer_identifier_type=_CUSTOMER_IDENTIFIER_TYPE.DEFAULT_CUSTOMER;
+            config_set_point_view_obj.customer_identifier_type=_CUSTOMER_IDENTIFIER_TYPE.VALENCE;
         }
         else
         {
-            config_set_point_view_obj.customer_identifier_type = _CUSTOMER_IDENTIFIER_TYPE.CYRAZO_CUSTOMER;
+            config_set_point_view_obj.customer_identifier_type = _CUSTOMER_IDENTIFIER_TYPE.CYRAZO;
         }
 
         config_set_point_view_obj.target_temp = config_customer_specific_packet.bms_config_wright_bus_specific_packet_type.target_temp;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.IO.Ports;
 using System.Threading;
-using Communication;
 
 namespace zenrolio
 {
@@ -38,6 +37,9 @@ namespace zenrolio
         protected const int WRITE_MULTIPLE_REG_CMD = 0x10;
         protected const int MODBUS_BROADCAST_SLEEP_STATUS_CMD = 0x00;
         protected const int XP_CALIBRATION_CMD = 0x05;
+        protected const int MODBUS_READ_HOLDING_REGISTERS = 0x03;
+        protected const int MODBUS_FORCE_SINGLE_COIL = 0x05;
+        protected const int MODBUS_PRESET_MULTIPLE_REGISTERS = 0x10;
         
         /// <summary>
         /// Base length of a multiple-register write frame before its data bytes are added.
@@ -378,6 +380,9 @@ namespace zenrolio
             RT_SET_PCBA_TEMP_DIFFERENCE = 96,
             XP_MODULE_ID = 0,
             XP_SERIAL_NO = 57,
+            RT_READ_SERIAL_NO_MSB = 57,
+            XP_MODULE_CURRENT_DC_POLARITY = 64,
+            XP_CURRENT_CALIBRATION_INPUT = 57,
             XP_READ_BATTERY_MODEL = 233,
             XP_READ_SOC = 63,
             XP_READ_DIRECT_MODULE_VOLTAGE = 71,

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Threading;
-using mylib;
 using System.IO.Ports;
 
 namespace zenrolio
@@ -12,7 +11,7 @@ namespace zenrolio
     /// One request is in flight at a time, because the reply is matched against the tx_msg fields
     /// of the last request.
     /// </summary>
-    public class rt_msg_class : mylib.modbus_communication_class
+    public class rt_msg_class : modbus_communication_class
     {
 
         public rt_msg_class()

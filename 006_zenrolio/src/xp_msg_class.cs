@@ -259,26 +259,26 @@ namespace zenrolio
 
                                 if (rx_msg.model[10] == '1')
                                 {
-                                    battery_type = _BATTERY_TYPE.L_4830;
+                                    battery_type = _BATTERY_TYPE.U112Xp;
                                 }
                                 else if (rx_msg.model[10] == '4')
                                 {
-                                    battery_type = _BATTERY_TYPE.L_9640;
+                                    battery_type = _BATTERY_TYPE.U2412Xp;
                                 }
                                 else if (rx_msg.model[10] == '7')
                                 {
-                                    battery_type = _BATTERY_TYPE.L_14400;
+                                    battery_type = _BATTERY_TYPE.U2712Xp;
                                 }
                                 else if (rx_msg.model[10] == 'V')
                                 {
-                                    battery_type = _BATTERY_TYPE.VS_9600;
+                                    battery_type = _BATTERY_TYPE.UEv18Xp;
                                     XP_CELL_BANK_VOLTAGES_LEN = 12;
                                     XP_CELL_BANK_TEMP_LEN = 6;
                                     XP_PCBA_TEMP_LEN = 2;
                                 }
                                 else if (rx_msg.model[10] == '6')
                                 {
-                                    battery_type = _BATTERY_TYPE.VS_14400;
+                                    battery_type = _BATTERY_TYPE.U2736Xp;
                                     XP_CELL_BANK_VOLTAGES_LEN = 12;
                                     XP_CELL_BANK_TEMP_LEN = 6;
                                     XP_PCBA_TEMP_LEN = 2;
