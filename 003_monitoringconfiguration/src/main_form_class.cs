@@ -67,6 +67,7 @@ namespace monitoring_configuration
 
             menu_strip = new MenuStrip();
             build_file_menu();
+            build_bms_menu();
 
             Controls.Add(grids);
             Controls.Add(log_box);
