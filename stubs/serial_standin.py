@@ -48,6 +48,7 @@ class pseudo_port:
         os.symlink(os.ttyname(self.slave), self.link)
         self.pending = b""
         signal.signal(signal.SIGTERM, lambda *_: sys.exit(0))
+        signal.pthread_sigmask(signal.SIG_UNBLOCK, [signal.SIGTERM])
 
     @staticmethod
     def free_link():

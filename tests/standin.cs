@@ -26,7 +26,8 @@ namespace configuration_monitoring.tests
             if (!process.HasExited)
             {
                 Process.Start("kill", "-TERM " + process.Id).WaitForExit();
-                process.WaitForExit(5000);
+                if (!process.WaitForExit(5000))
+                    process.Kill();
             }
         }
     }
