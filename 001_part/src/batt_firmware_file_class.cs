@@ -246,6 +246,11 @@ public class batt_firmware_file_class
                         throw new Exception("Problem address " + file_data[current_line]);
                     }
                 }
+                else if (file_data[current_line].StartsWith("q"))
+                {
+                    // A terminator before @FFE0 ends the file without a vector frame.
+                    terminator_found = true;
+                }
                 else
                 {
                     build_code_frame();

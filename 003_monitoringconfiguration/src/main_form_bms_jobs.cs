@@ -37,6 +37,15 @@ namespace monitoring_configuration
                     log("Only use COM port: " + user_view.only_use_com_port);
                 }
             });
+            settings_menu.DropDownItems.Add("Flashed &Orders Directory...", null, delegate
+            {
+                string folder = ask_text("Flashed orders", "Folder of the flashed orders' records:", false);
+                if (folder != null)
+                {
+                    user_view.flashed_orders_directory = folder.Trim();
+                    log("Flashed orders directory: " + user_view.flashed_orders_directory);
+                }
+            });
             ToolStripMenuItem production = new ToolStripMenuItem("&Production");
             production.CheckOnClick = true;
             production.Click += delegate { user_view.production = production.Checked; log("Production: " + production.Checked); };
@@ -63,9 +72,37 @@ namespace monitoring_configuration
         }
 
         /// <summary>
-        /// A bms_modbus_class for the shown customer type, on the port that only_use_com_port names
-        /// (else the first enumerated port that opens); null, with the reason logged, when none opens.
+        /// Opens link on the port that only_use_com_port names (else the first enumerated port that
+        /// opens); false, with the reason logged, when none opens.
         /// </summary>
+        bool open_serial_link(modbus_communication_class link, int baud_rate)
+        {
+            try
+            {
+                link.get_serial_ports(user_view.only_use_com_port);
+                for (int i = 0; i < link.ports.Length; ++i)
+                {
+                    try
+                    {
+                        link.open_port(i, baud_rate);
+                        log("Serial link on " + link.ports[i]);
+                        return true;
+                    }
+                    catch (Exception e)
+                    {
+                        log(e.Message);
+                    }
+                }
+                log("No serial port to use");
+            }
+            catch (Exception e)
+            {
+                log(e.Message);
+            }
+            return false;
+        }
+
+        /// <summary>A bms_modbus_class for the shown customer type on an open link, or null.</summary>
         bms_modbus_class open_bms_modbus()
         {
             if (!bms_job_done.WaitOne(0))
@@ -74,29 +111,7 @@ namespace monitoring_configuration
                 return null;
             }
             bms_modbus_class modbus = new bms_modbus_class(100, (int)user_view.delay_cmd_to_bms, set_point_view.customer_identifier_type);
-            try
-            {
-                modbus.get_serial_ports(user_view.only_use_com_port);
-                for (int i = 0; i < modbus.ports.Length; ++i)
-                {
-                    try
-                    {
-                        modbus.open_port(i, BMS_BAUD_RATE);
-                        log("BMS link on " + modbus.ports[i]);
-                        return modbus;
-                    }
-                    catch (Exception e)
-                    {
-                        log(e.Message);
-                    }
-                }
-                log("No serial port to reach the BMS");
-            }
-            catch (Exception e)
-            {
-                log(e.Message);
-            }
-            return null;
+            return open_serial_link(modbus, BMS_BAUD_RATE) ? modbus : null;
         }
 
         /// <summary>Closes the link once the worker has ended, off the worker's own thread.</summary>

@@ -68,6 +68,7 @@ namespace monitoring_configuration
             menu_strip = new MenuStrip();
             build_file_menu();
             build_bms_menu();
+            build_flash_menu();
 
             Controls.Add(grids);
             Controls.Add(log_box);

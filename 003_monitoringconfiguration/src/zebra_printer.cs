@@ -125,13 +125,13 @@ namespace monitoring_configuration
         public void append_print_record(string serial_no, string order_no)
         {
             // open the file
-            string dir_name = orders_output_dir + "\\" + order_no;
+            string dir_name = Path.Combine(orders_output_dir, order_no);
             if (!Directory.Exists(dir_name))
             {
                   Directory.CreateDirectory(dir_name);
             }
             
-            string filename = dir_name + "\\" + order_no;
+            string filename = Path.Combine(dir_name, order_no);
 
             string dt;
             DateTime time_now = DateTime.UtcNow;
