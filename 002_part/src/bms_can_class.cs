@@ -494,7 +494,7 @@ public unsafe partial class bms_can_class : canusb_class, IDisposable
                     got_packet_bms_debug();
                     break;
                 case 618:
-                    got_packet_module_intra_balance((byte)key_obj.data);
+                    got_packet_module_intra_balance_rev1((byte)key_obj.data);
                     break;
                 case 628:
                     got_packet_module_intra_balance_9_12((byte)key_obj.data);
@@ -1839,7 +1839,7 @@ public unsafe partial class bms_can_class : canusb_class, IDisposable
         t_time = t_time.Replace("/", "_");
         t_time = t_time.Replace(":", "_");
         // log_directory, the time and the suffix form one folder per logging run.
-        string lcl_data_logging_dir = data_logging_dir + @"\" + t_time + customer_log_suffix;
+        string lcl_data_logging_dir = Path.Combine(data_logging_dir, t_time + customer_log_suffix);
 
         try
         {
@@ -1855,15 +1855,15 @@ public unsafe partial class bms_can_class : canusb_class, IDisposable
 
             for (int all_bms = 1; all_bms <= MAX_NO_BMS; ++all_bms)
             {
-                string general_data_filename = lcl_data_logging_dir + "\\" + "General_Data" + "_BMS_" +
-                    all_bms + "_" + t_time + customer_log_suffix + ".csv";
+                string general_data_filename = Path.Combine(lcl_data_logging_dir, "General_Data" + "_BMS_" +
+                    all_bms + "_" + t_time + customer_log_suffix + ".csv");
 
                 general_data_stream[all_bms - 1] = new StreamWriter(general_data_filename);
 
                 for (int all_modules = 0; all_modules < no_of_batteries_monitored; ++all_modules)
                 {
-                    string module_data_filename = lcl_data_logging_dir + "\\" + "Module_Data" + "_BMS_" +
-                        all_bms + "_" + (all_modules + 1) + "_" + t_time + customer_log_suffix + ".csv";
+                    string module_data_filename = Path.Combine(lcl_data_logging_dir, "Module_Data" + "_BMS_" +
+                        all_bms + "_" + (all_modules + 1) + "_" + t_time + customer_log_suffix + ".csv");
 
                     module_data_stream[all_bms - 1, all_modules] = new StreamWriter(module_data_filename);
 
@@ -1872,8 +1872,8 @@ public unsafe partial class bms_can_class : canusb_class, IDisposable
 
                 generate_log_general_header(general_data_stream[all_bms - 1]);
 
-                string inventory_data_filename = lcl_data_logging_dir + "\\" + "Inventory_Data" + "_BMS_" + all_bms + "_" +
-                    t_time + customer_log_suffix + ".csv";
+                string inventory_data_filename = Path.Combine(lcl_data_logging_dir, "Inventory_Data" + "_BMS_" + all_bms + "_" +
+                    t_time + customer_log_suffix + ".csv");
 
                 inventory_data_stream[all_bms - 1] = new StreamWriter(inventory_data_filename);
 

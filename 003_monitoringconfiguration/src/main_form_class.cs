@@ -69,6 +69,7 @@ namespace monitoring_configuration
             build_file_menu();
             build_bms_menu();
             build_flash_menu();
+            build_can_menu();
 
             Controls.Add(grids);
             Controls.Add(log_box);
