@@ -70,6 +70,7 @@ namespace monitoring_configuration
             build_bms_menu();
             build_flash_menu();
             build_can_menu();
+            build_xp_menu();
 
             Controls.Add(grids);
             Controls.Add(log_box);

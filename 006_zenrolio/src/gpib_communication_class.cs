@@ -26,14 +26,14 @@ namespace zenrolio
         int delay_cmd_to_gpib_devices;
         char[] spaces = { ' ', '\n' };
         /// <summary>
-        /// expected_count starts at 1, so open() accepts exactly one listener on the bus. With both
-        /// instruments attached, open() throws unless expected_count is raised.
+        /// expected_count is 2, the electronic load and the power supply: open() accepts exactly
+        /// those two listeners on the bus.
         /// </summary>
         public gpib_communication_class(byte chroma_address,byte power_supply_address,int delay_cmd_to_gpib_devices)
         {
             this.chroma_63203_primary_address = chroma_address;
             this.power_supply_primary_adderss = power_supply_address;
-            this.expected_count = 1;
+            this.expected_count = 2;
             this.chroma_idx = 0;
             this.chroma_found = false;
             this.gpib_obj = null;

@@ -322,10 +322,13 @@ namespace zenrolio
                                 break;
                             case (UInt16)Reg_Name.XP_READ_PCBA_TEMP:
                                 rx_msg.got_expected_response = true;
-                                signed_temp = (Int16)((rxed_data[3] << 8)
-                                                | rxed_data[4]);
-                                signed_temp /= 100;
-                                rx_msg.pcba_temp[0] = (sbyte)(signed_temp);
+                                for (int i = 0; i < XP_PCBA_TEMP_LEN; i++)
+                                {
+                                    signed_temp = (Int16)((rxed_data[3 + 2 * i] << 8)
+                                                    | rxed_data[4 + 2 * i]);
+                                    signed_temp /= 100;
+                                    rx_msg.pcba_temp[i] = (sbyte)(signed_temp);
+                                }
                                 break;
                         }
                     }
