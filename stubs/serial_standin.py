@@ -112,6 +112,19 @@ class pseudo_port:
         return data[:count]
 
 
+def gpib_state():
+    """What the GPIB stand-in drives (file GPIB_STATE_FILE): {"current": A, "voltage": V}."""
+    state = {"current": 0.0, "voltage": 0.0}
+    try:
+        with open(os.environ.get("GPIB_STATE_FILE", "")) as f:
+            for line in f:
+                name, _, value = line.partition("=")
+                state[name.strip()] = float(value)
+    except (OSError, ValueError):
+        pass
+    return state
+
+
 def run(device, link=None):
     """Opens the port, prints its name, serves device(port) until stopped, removes the link."""
     port = pseudo_port(link)

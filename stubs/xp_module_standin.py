@@ -50,12 +50,7 @@ class xp_module:
 
     def raw_current(self):
         """The current the module measures (A, charge positive), with its own error."""
-        try:
-            with open(os.environ.get("GPIB_STATE_FILE", "")) as f:
-                true_current = float(f.read().strip() or 0)
-        except (OSError, ValueError):
-            true_current = 0.0
-        return true_current * GAIN_ERROR + OFFSET_ERROR
+        return serial_standin.gpib_state()["current"] * GAIN_ERROR + OFFSET_ERROR
 
     def current_register(self):
         """Register 64: charge positive, in 0.1 A, after the module's calibration."""

@@ -63,7 +63,7 @@ namespace configuration_monitoring.tests
                 Assert.Contains("\"flash\":{\"cell_offsets\":[10,4,-2,-8]", held);
                 Assert.Contains("\"current_offset\":0.6", held);
                 Assert.Contains("\"current_gain\":0.9615", held);
-                Assert.Equal(0m, decimal.Parse(File.ReadAllText(Path.Combine(folder, "gpib_current")), System.Globalization.CultureInfo.InvariantCulture));
+                Assert.Equal("current=0.0", File.ReadAllLines(Path.Combine(folder, "gpib_current"))[0]);
 
                 Assert.True(window.xp_read_module(2));
                 Assert.Contains("XP_READ_CELL_BANK_VOLTAGES = 3300 3301 3302 3303 mV", window.log_contents);

@@ -71,6 +71,7 @@ namespace monitoring_configuration
             build_flash_menu();
             build_can_menu();
             build_xp_menu();
+            build_rt_menu();
 
             Controls.Add(grids);
             Controls.Add(log_box);

@@ -425,9 +425,9 @@ namespace zenrolio
             // A span under 10 counts is rejected, which also guards the division below.
             if (Math.Abs(rx_msg.precise_current_2a_load - rx_msg.precise_current_0a) >= 10)
             {
-                // Integer division happens before scaling by 100, so precision is lost. For
-                // example, 2000/300 gives 6, then 600, instead of 666.
-                discharge_precise_slope = (ushort)((2000 / (rx_msg.precise_current_2a_load - rx_msg.precise_current_0a)) * TOLERANCE_PROTECTION);
+                // Scaled by 100 before the division, like the cell-voltage slope. For example, a
+                // span of 300 gives 200000/300 = 666.
+                discharge_precise_slope = (ushort)((2000 * TOLERANCE_PROTECTION) / (rx_msg.precise_current_2a_load - rx_msg.precise_current_0a));
 
             }
             else
@@ -455,8 +455,8 @@ namespace zenrolio
             if (Math.Abs(rx_msg.precise_charge_current_1a - rx_msg.precise_current_0a) > 10)
             {
                 // The sign is negated so that a charge reading gives a positive current. For
-                // example, a 1 A span of -250 gives -(1000/-250)*100 = 400.
-                charge_precise_slope = (Int16)((-(1000 / (rx_msg.precise_charge_current_1a - rx_msg.precise_current_0a))) * TOLERANCE_PROTECTION);
+                // example, a 1 A span of -250 gives -(100000/-250) = 400.
+                charge_precise_slope = (Int16)(-(1000 * TOLERANCE_PROTECTION) / (rx_msg.precise_charge_current_1a - rx_msg.precise_current_0a));
             }
             else
             {
@@ -487,9 +487,9 @@ namespace zenrolio
 
             if (Math.Abs(rx_msg.coarse_charge_current_6a - rx_msg.coarse_current_0a) >= 10)
             {
-                // The 6 A charge point is used. For example, a span of -600 gives -(6000/-600)*100
+                // The 6 A charge point is used. For example, a span of -600 gives -(600000/-600)
                 // = 1000.
-                charge_coarse_slope = (Int16)(-(6000 / (rx_msg.coarse_charge_current_6a - rx_msg.coarse_current_0a)) * TOLERANCE_PROTECTION);
+                charge_coarse_slope = (Int16)(-(6000 * TOLERANCE_PROTECTION) / (rx_msg.coarse_charge_current_6a - rx_msg.coarse_current_0a));
 
             }
             else
@@ -530,9 +530,9 @@ namespace zenrolio
 
             if (Math.Abs(rx_msg.coarse_current_50a_load - rx_msg.coarse_current_0a) >= 10)
             {
-                // The 50 A load point is used. For example, a span of 2500 gives (50000/2500)*100
+                // The 50 A load point is used. For example, a span of 2500 gives 5000000/2500
                 // = 2000. This is a UInt16, so a negative span wraps.
-                discharge_coarse_slope = (UInt16)((50000 / (rx_msg.coarse_current_50a_load - rx_msg.coarse_current_0a)) * TOLERANCE_PROTECTION);
+                discharge_coarse_slope = (UInt16)((50000 * TOLERANCE_PROTECTION) / (rx_msg.coarse_current_50a_load - rx_msg.coarse_current_0a));
             }
             else
             {

@@ -2,8 +2,10 @@
 // registry: Board, Address and AddressCollection with the members gpib_communication_class calls.
 // The bus holds two instruments that answer its SCPI: an electronic load at primary address 1 and
 // a power supply at primary address 5. What they are set to is kept for the process, and the
-// current they drive through the module (charge positive, discharge negative, in A) is written to
-// the file that the environment variable GPIB_STATE_FILE names, for the module stand-ins.
+// current they drive through the module (charge positive, discharge negative, in A) and the power
+// supply's voltage (the cells' calibration point, in V) are written to the file that the
+// environment variable GPIB_STATE_FILE names, as current=<A> and voltage=<V> lines, for the module
+// stand-ins.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -126,7 +128,7 @@ namespace NationalInstruments.NI4882
             }
         }
 
-        /// <summary>Writes the module's current: the supply's charge less the load's discharge when it is on.</summary>
+        /// <summary>Writes the module's current (the supply's charge less the load's discharge when it is on) and the supply's voltage.</summary>
         static void publish_current()
         {
             string file = Environment.GetEnvironmentVariable("GPIB_STATE_FILE");
@@ -135,7 +137,8 @@ namespace NationalInstruments.NI4882
             Dictionary<string, string> load = settings[LOAD_ADDRESS];
             decimal discharge = load["LOAD"] == "1" ? decimal.Parse(load["CURR:STAT:L1"], CultureInfo.InvariantCulture) : 0;
             decimal charge = decimal.Parse(settings[POWER_SUPPLY_ADDRESS]["SOUR:CURR"], CultureInfo.InvariantCulture);
-            File.WriteAllText(file, (charge - discharge).ToString(CultureInfo.InvariantCulture) + "\n");
+            File.WriteAllText(file, "current=" + (charge - discharge).ToString(CultureInfo.InvariantCulture) + "\nvoltage=" +
+                settings[POWER_SUPPLY_ADDRESS]["SOUR:VOLT"] + "\n");
         }
 
         public string ReadString(Address address)
