@@ -16,8 +16,6 @@ of the module's own; the slopes and offsets written correct them.
 prints the port's name. --state gets the module's state after every change.
 """
 import argparse
-import json
-import os
 import struct
 
 import serial_standin
@@ -41,10 +39,7 @@ class rt_module:
         self.save()
 
     def save(self):
-        if self.state_file:
-            with open(self.state_file + ".tmp", "w") as f:
-                json.dump(self.state, f)
-            os.replace(self.state_file + ".tmp", self.state_file)
+        serial_standin.save_state(self.state_file, self.state)
 
     def cells(self):
         s = self.state

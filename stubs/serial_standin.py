@@ -3,6 +3,7 @@
 Opens a pseudo-terminal, links it as /dev/ttyUSB<n> so that SerialPort.GetPortNames lists it,
 prints that name, and gives frame reads and writes with the Modbus CRC-16 of the devices.
 """
+import json
 import os
 import select
 import signal
@@ -110,6 +111,14 @@ class pseudo_port:
             data += self.read(left)
         self.pending = data[count:] + self.pending
         return data[:count]
+
+
+def save_state(file_name, state):
+    """Writes state as JSON to file_name (when given), replacing it whole."""
+    if file_name:
+        with open(file_name + ".tmp", "w") as f:
+            json.dump(state, f)
+        os.replace(file_name + ".tmp", file_name)
 
 
 def gpib_state():

@@ -14,8 +14,6 @@ prints the port's name. --corrupt-crc spoils the CRC of every answer. --state ge
 wrote) after every change.
 """
 import argparse
-import json
-import os
 import struct
 
 import serial_standin
@@ -43,10 +41,7 @@ class xp_module:
         self.save()
 
     def save(self):
-        if self.state_file:
-            with open(self.state_file + ".tmp", "w") as f:
-                json.dump(self.state, f)
-            os.replace(self.state_file + ".tmp", self.state_file)
+        serial_standin.save_state(self.state_file, self.state)
 
     def raw_current(self):
         """The current the module measures (A, charge positive), with its own error."""

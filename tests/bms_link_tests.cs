@@ -20,8 +20,7 @@ namespace configuration_monitoring.tests
 
         static main_form_class window_on(string port)
         {
-            main_form_class window = test_folder.window();
-            window.user_view.only_use_com_port = port;
+            main_form_class window = test_folder.window_on(port);
             window.bms_config_timeout = 8000;
             return window;
         }

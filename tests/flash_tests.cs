@@ -36,8 +36,7 @@ namespace configuration_monitoring.tests
 
         static main_form_class flashing_window(string port, string firmware)
         {
-            main_form_class window = test_folder.window();
-            window.user_view.only_use_com_port = port;
+            main_form_class window = test_folder.window_on(port);
             window.user_view.bms_firmware_directory = firmware;
             window.user_view.bms_firmware_init_retries = 2;
             return window;

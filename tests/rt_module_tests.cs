@@ -8,21 +8,13 @@ namespace configuration_monitoring.tests
 {
     public class rt_module_tests
     {
-        /// <summary>The window on the module's port; the stand-ins share GPIB_STATE_FILE, set before they start.</summary>
-        static main_form_class window_on(string port)
-        {
-            main_form_class window = test_folder.window();
-            window.user_view.only_use_com_port = port;
-            return window;
-        }
-
         [Fact]
         public void a_read_shows_the_module_values()
         {
             Environment.SetEnvironmentVariable("GPIB_STATE_FILE", "");
             using (standin rt = new standin("rt_module_standin.py", "--id 4"))
             {
-                main_form_class window = window_on(rt.port);
+                main_form_class window = test_folder.window_on(rt.port);
                 Assert.True(window.rt_read_module(4));
                 string log = window.log_contents;
                 Assert.Contains("serial number RT0000000042", log);
@@ -43,7 +35,7 @@ namespace configuration_monitoring.tests
             Environment.SetEnvironmentVariable("GPIB_STATE_FILE", Path.Combine(folder, "gpib"));
             using (standin rt = new standin("rt_module_standin.py", "--id 4 --state " + state))
             {
-                main_form_class window = window_on(rt.port);
+                main_form_class window = test_folder.window_on(rt.port);
                 Assert.True(window.rt_calibrate_module(4, new sbyte[] { 25, 25, 25, 25 }, new sbyte[] { 30, 30 }));
                 string held = File.ReadAllText(state).Replace(" ", "");
                 Assert.Contains("\"cell_slope_offset\":[[98,410],[98,410],[98,410],[98,410]]", held);
@@ -69,7 +61,7 @@ namespace configuration_monitoring.tests
             Environment.SetEnvironmentVariable("GPIB_STATE_FILE", "");
             using (standin rt = new standin("rt_module_standin.py", "--id 4"))
             {
-                main_form_class window = window_on(rt.port);
+                main_form_class window = test_folder.window_on(rt.port);
                 Assert.False(window.rt_calibrate_module(4, new sbyte[4], new sbyte[2]));
                 Assert.Contains("RT calibration stopped at cell voltage slopes and offsets: cell voltage at 3.5 v  is <= cell voltage at 2.5 v + 100", window.log_contents);
             }
@@ -81,7 +73,7 @@ namespace configuration_monitoring.tests
             Environment.SetEnvironmentVariable("GPIB_STATE_FILE", "");
             using (standin rt = new standin("rt_module_standin.py", "--id 4"))
             {
-                main_form_class window = window_on(rt.port);
+                main_form_class window = test_folder.window_on(rt.port);
                 Assert.True(window.rt_program_module(4, "RT9999000001", 12));
                 Assert.False(window.rt_read_module(4));
                 Assert.Contains("No RT module answers at id 4 (time out)", window.log_contents);

@@ -24,5 +24,13 @@ namespace configuration_monitoring.tests
         {
             return new main_form_class("tester", application_folder);
         }
+
+        /// <summary>The main window with its serial jobs on port.</summary>
+        public static main_form_class window_on(string port)
+        {
+            main_form_class window = window();
+            window.user_view.only_use_com_port = port;
+            return window;
+        }
     }
 }

@@ -7,13 +7,6 @@ namespace configuration_monitoring.tests
 {
     public class xp_module_tests
     {
-        static main_form_class window_on(string port)
-        {
-            main_form_class window = test_folder.window();
-            window.user_view.only_use_com_port = port;
-            return window;
-        }
-
         static string state_of(string file)
         {
             return File.ReadAllText(file).Replace(" ", "");
@@ -24,7 +17,7 @@ namespace configuration_monitoring.tests
         {
             using (standin xp = new standin("xp_module_standin.py", "--id 3 --model 4"))
             {
-                main_form_class window = window_on(xp.port);
+                main_form_class window = test_folder.window_on(xp.port);
                 Assert.True(window.xp_read_module(3));
                 string log = window.log_contents;
                 Assert.Contains("XP_READ_BATTERY_MODEL = U2412Xp", log);
@@ -37,7 +30,7 @@ namespace configuration_monitoring.tests
             }
             using (standin xp = new standin("xp_module_standin.py", "--id 3 --model 6"))
             {
-                main_form_class window = window_on(xp.port);
+                main_form_class window = test_folder.window_on(xp.port);
                 Assert.True(window.xp_read_module(3));
                 Assert.Contains("XP_READ_BATTERY_MODEL = U2736Xp", window.log_contents);
                 Assert.Contains("XP_READ_CELL_BANK_VOLTAGES = 3290 3297 3304 3311 3318 3325 mV", window.log_contents);
@@ -53,7 +46,7 @@ namespace configuration_monitoring.tests
             Environment.SetEnvironmentVariable("GPIB_STATE_FILE", Path.Combine(folder, "gpib_current"));
             using (standin xp = new standin("xp_module_standin.py", "--id 2 --state " + state))
             {
-                main_form_class window = window_on(xp.port);
+                main_form_class window = test_folder.window_on(xp.port);
                 Assert.True(window.xp_calibrate_module(2, new ushort[] { 3300, 3301, 3302, 3303 }, new sbyte[] { 25, 26, 27, 28 }, new sbyte[] { 30 }));
                 Assert.Contains("XP module 2 calibrated", window.log_contents);
                 string held = state_of(state);
@@ -76,7 +69,7 @@ namespace configuration_monitoring.tests
         {
             using (standin xp = new standin("xp_module_standin.py", "--id 1"))
             {
-                main_form_class window = window_on(xp.port);
+                main_form_class window = test_folder.window_on(xp.port);
                 Assert.True(window.xp_program_module(1, 5150, 9));
                 Assert.Equal(9, window.module_id);
                 Assert.False(window.xp_read_module(1));
@@ -93,7 +86,7 @@ namespace configuration_monitoring.tests
         {
             using (standin xp = new standin("xp_module_standin.py", "--id 1 --corrupt-crc"))
             {
-                main_form_class window = window_on(xp.port);
+                main_form_class window = test_folder.window_on(xp.port);
                 Assert.False(window.xp_read_module(1));
                 Assert.Contains("No XP module answers at id 1", window.log_contents);
             }

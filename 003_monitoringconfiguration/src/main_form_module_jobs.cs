@@ -15,7 +15,7 @@ namespace monitoring_configuration
         public const byte CHROMA_ADDRESS = 1;
         public const byte POWER_SUPPLY_ADDRESS = 5;
         const int GPIB_COMMAND_DELAY = 20;
-        const int XP_BAUD_RATE = 115200;
+        const int MODULE_BAUD_RATE = 115200;
 
         /// <summary>The module link of the last job, and the id it answers at.</summary>
         public modbus_communication_class module;
@@ -77,41 +77,52 @@ namespace monitoring_configuration
             return false;
         }
 
-        /// <summary>Wakes the XP module at id on each port in turn; true when one answers its model read.</summary>
-        public bool xp_find_module(byte id)
+        /// <summary>
+        /// Opens each port in turn (only_use_com_port, else every enumerated one) until the module
+        /// at id answers; answers(port index) sends the first request and logs the module found.
+        /// </summary>
+        bool find_module(modbus_communication_class link, string kind, byte id, Func<int, bool> answers)
         {
-            xp_msg_class xp = new xp_msg_class();
+            module = link;
+            module_id = id;
             try
             {
-                xp.get_serial_ports(user_view.only_use_com_port);
+                link.get_serial_ports(user_view.only_use_com_port);
             }
             catch (Exception e)
             {
                 log(e.Message);
                 return false;
             }
-            for (int i = 0; i < xp.ports.Length; ++i)
+            for (int i = 0; i < link.ports.Length; ++i)
             {
                 try
                 {
-                    xp.open_port(i, XP_BAUD_RATE);
-                    xp.discover_port((byte)i, id);
+                    link.open_port(i, MODULE_BAUD_RATE);
+                    if (answers(i))
+                        return true;
                 }
                 catch (Exception e)
                 {
                     log(e.Message);
-                    continue;
                 }
-                if (xp.battery_found)
-                {
-                    module = xp;
-                    module_id = id;
-                    log("XP module " + id + " on " + xp.ports[i] + ": " + xp.regname_to_string(xp.rx_msg.cmd_name) + " = " + xp.rx_msg.model_no_print_string);
-                    return true;
-                }
+                link.close_port();
             }
-            log("No XP module answers at id " + id + " (time out)");
+            log("No " + kind + " module answers at id " + id + " (time out)");
             return false;
+        }
+
+        /// <summary>Wakes the XP module at id on each port in turn; true when one answers its model read.</summary>
+        public bool xp_find_module(byte id)
+        {
+            xp_msg_class xp = new xp_msg_class();
+            return find_module(xp, "XP", id, delegate (int i)
+            {
+                xp.discover_port((byte)i, id);
+                if (xp.battery_found)
+                    log("XP module " + id + " on " + xp.ports[i] + ": " + xp.regname_to_string(xp.rx_msg.cmd_name) + " = " + xp.rx_msg.model_no_print_string);
+                return xp.battery_found;
+            });
         }
 
         /// <summary>Reads the module's serial number, SOC, voltages, cells, temperatures and current into the log.</summary>

@@ -12,7 +12,6 @@ namespace monitoring_configuration
     /// </summary>
     public partial class main_form_class
     {
-        const int RT_BAUD_RATE = 115200;
         /// <summary>Power supply voltage while the modules' currents are calibrated.</summary>
         const string RT_CHARGE_VOLTAGE = "14.6";
 
@@ -57,38 +56,14 @@ namespace monitoring_configuration
         public bool rt_find_module(byte id)
         {
             rt_msg_class rt = new rt_msg_class();
-            module = rt;
-            module_id = id;
-            try
+            return find_module(rt, "RT", id, delegate (int i)
             {
-                rt.get_serial_ports(user_view.only_use_com_port);
-            }
-            catch (Exception e)
-            {
-                log(e.Message);
-                return false;
-            }
-            for (int i = 0; i < rt.ports.Length; ++i)
-            {
-                try
-                {
-                    rt.open_port(i, RT_BAUD_RATE);
-                }
-                catch (Exception e)
-                {
-                    log(e.Message);
-                    continue;
-                }
                 rt.read_serial_no(id);
-                if (rt.read_process())
-                {
-                    log("RT module " + id + " on " + rt.ports[i] + ": serial number " + rt.rx_msg.serial_no_print_string);
-                    return true;
-                }
-                rt.close_port();
-            }
-            log("No RT module answers at id " + id + " (time out)");
-            return false;
+                if (!rt.read_process())
+                    return false;
+                log("RT module " + id + " on " + rt.ports[i] + ": serial number " + rt.rx_msg.serial_no_print_string);
+                return true;
+            });
         }
 
         /// <summary>Reads the module's model, voltages, SOC, cells, temperatures and currents into the log.</summary>
