@@ -28,9 +28,9 @@ namespace configuration_monitoring.tests
         /// <summary>The main window with its serial jobs on port.</summary>
         public static main_form_class window_on(string port)
         {
-            main_form_class window = window();
-            window.user_view.only_use_com_port = port;
-            return window;
+            main_form_class on_port = window();
+            on_port.user_view.only_use_com_port = port;
+            return on_port;
         }
     }
 }
