@@ -2,7 +2,7 @@
 """Stand-in for the BMS boot loader: answers the establish request C8 40 with 21 40 and each code
 or vector frame 3E no len-1 data with 21 no len-1 (all with CRC, CR LF), checks every CRC, and
 writes the image received (the code frames' data in frame order, then the vector frame's) to a
-file after each frame.
+file before acknowledging each frame.
 
     python3 stubs/boot_loader_standin.py --image received.bin [--link /dev/ttyUSB<n>]
 
@@ -31,10 +31,10 @@ def serve(port, image_file):
             frame = head + port.read_exact(head[2] + 1 + 4, 1)
             if len(frame) > 3 and serial_standin.crc_ok(frame):
                 frames[head[1]] = frame[3:-4]
-                port.write(serial_standin.with_crc(bytes([0x21, head[1], head[2]])))
                 code = [frames[n] for n in sorted(frames) if n != VECTOR_FRAME]
                 with open(image_file, "wb") as image:
                     image.write(b"".join(code) + frames.get(VECTOR_FRAME, b""))
+                port.write(serial_standin.with_crc(bytes([0x21, head[1], head[2]])))
                 print("frame %d, %d bytes" % (head[1], head[2] + 1), flush=True)
             else:
                 print("frame with a bad CRC", flush=True)

@@ -9,7 +9,8 @@ voltage slopes and offsets, 92/96 cell/PCBA temperature differences, 1 serial, 0
 
 The cells follow the power supply's voltage when it is set (the calibration point) and the current
 is the one the instruments drive (both from GPIB_STATE_FILE), seen through a gain and offset error
-of the module's own; the slopes and offsets written correct them.
+of the module's own; the slopes and offsets written correct them outside calibration mode (in it the
+readings are raw).
 
     python3 stubs/rt_module_standin.py [--id 1] [--state file.json]
 
@@ -46,20 +47,21 @@ class rt_module:
         point = serial_standin.gpib_state()["voltage"]
         true = [int(point * 1000)] * 4 if point > 0 else s["cells_nominal"]
         raw = [int(round(v * CELL_GAIN + CELL_OFFSET)) for v in true]
-        if s["cell_slope_offset"]:
+        if s["cell_slope_offset"] and not s["calibrating"]:
             raw = [r * slope // 100 + offset // 10 for r, (slope, offset) in zip(raw, s["cell_slope_offset"])]
         return raw
 
     def current(self):
-        """Coarse (charge positive) and precise (discharge positive): raw counts, or mA once calibrated."""
+        """Coarse (charge positive) and precise (discharge positive): raw counts, or mA once calibrated
+        and out of calibration mode."""
         s = self.state
         charge_ma = serial_standin.gpib_state()["current"] * 1000
         coarse = int(round(COARSE_ZERO + charge_ma * COARSE_GAIN))
         precise = int(round(PRECISE_ZERO - charge_ma * PRECISE_GAIN))
-        if s["coarse_discharge_slope"] and s["coarse_charge_slope"]:
+        if s["coarse_discharge_slope"] and s["coarse_charge_slope"] and not s["calibrating"]:
             span = -coarse - s["coarse_offset"]
             coarse = -(span * (s["coarse_discharge_slope"] if span >= 0 else s["coarse_charge_slope"]) // 100)
-        if s["precise_discharge_slope"] and s["precise_charge_slope"]:
+        if s["precise_discharge_slope"] and s["precise_charge_slope"] and not s["calibrating"]:
             span = precise - s["precise_offset"]
             precise = span * (s["precise_discharge_slope"] if span >= 0 else s["precise_charge_slope"]) // 100
         return coarse, precise
@@ -127,8 +129,8 @@ class rt_module:
                 if reply is not None:
                     reply = bytes([self.state["id"]]) + reply[1:]
             if reply is not None:
-                self.port.write(serial_standin.with_crc(reply, b""))
                 self.save()
+                self.port.write(serial_standin.with_crc(reply, b""))
 
 
 def main():

@@ -144,8 +144,8 @@ class xp_module:
                 answer = serial_standin.with_crc(reply)
                 if self.corrupt_crc:
                     answer = answer[:-4] + bytes([answer[-4] ^ 0xFF]) + answer[-3:]
-                self.port.write(answer)
                 self.save()
+                self.port.write(answer)
 
 
 def main():

@@ -24,7 +24,7 @@ namespace configuration_monitoring.tests
         }
 
         [Fact]
-        public void monitoring_decodes_the_bms_and_its_modules_and_stop_closes_the_adapter()
+        public void monitoring_decodes_the_bms_and_its_modules_and_closing_the_window_stops_it()
         {
             main_form_class window = window_on_bus(shipped_frames);
             Assert.True(window.start_can_monitoring());
@@ -46,7 +46,8 @@ namespace configuration_monitoring.tests
             Assert.Equal("FW0102", module_2._firmware_no);
             Assert.True(can.new_data_rxed[0]);
 
-            window.stop_can_monitoring();
+            window.Show();
+            window.Close();
             Assert.Null(window.can_monitor);
             Assert.Contains("CAN monitoring stopped", window.log_contents);
         }

@@ -15,6 +15,8 @@ namespace configuration_monitoring.tests
             Assert.DoesNotContain("Refused", window.log_contents);
             Assert.IsType<config_set_point_view_class_std>(window.set_point_view);
             Assert.Equal((byte)4, window.config_view.no_of_batteries);
+            Assert.True(window.check_password("anything"));
+            Assert.Contains("The configuration has no password", window.log_contents);
         }
 
         [Fact]

@@ -109,13 +109,20 @@ namespace configuration_monitoring.tests
         }
 
         [Fact]
-        public void bms_firmware_files_without_their_start_address_or_vector_frame_are_refused()
+        public void bms_firmware_files_without_their_start_address_or_vector_frame_or_ending_early_are_refused()
         {
             string folder = test_folder.make();
             main_form_class window = flashing_window("no", folder);
             File.WriteAllText(Path.Combine(folder, "AB00001.txt"), "@4B00\n00 11\n@FFE0\nq\n");
             Assert.False(window.flash_bms("AB00001", ""));
             Assert.Contains("Missing Start Address @4A00", window.log_contents);
+            File.WriteAllText(Path.Combine(folder, "AB00001.txt"), "@4A00\n00 11\nq\n@FFE0\n" + hex_lines(pattern(32, 3)));
+            bool flashed = true;
+            System.Threading.Thread flash = new System.Threading.Thread(() => flashed = window.flash_bms("AB00001", "")) { IsBackground = true };
+            flash.Start();
+            Assert.True(flash.Join(10000));
+            Assert.False(flashed);
+            Assert.Contains("# of vector frames is 1 != 0", window.log_contents);
             File.WriteAllText(Path.Combine(folder, "AB00001.txt"), "@4A00\n00 11\n");
             Assert.False(window.flash_bms("AB00001", ""));
             Assert.Contains("# of vector frames is 1 != 0", window.log_contents);

@@ -28,7 +28,7 @@ namespace configuration_monitoring.tests
         }
 
         [Fact]
-        public void a_calibration_run_writes_slopes_and_offsets_that_correct_the_module()
+        public void calibration_runs_write_slopes_and_offsets_that_correct_the_module_again_and_again()
         {
             string folder = test_folder.make();
             string state = Path.Combine(folder, "rt.json");
@@ -36,7 +36,8 @@ namespace configuration_monitoring.tests
             using (standin rt = new standin("rt_module_standin.py", "--id 4 --state " + state))
             {
                 main_form_class window = test_folder.window_on(rt.port);
-                Assert.True(window.rt_calibrate_module(4, new sbyte[] { 25, 25, 25, 25 }, new sbyte[] { 30, 30 }));
+                for (int run = 0; run < 2; ++run)
+                    Assert.True(window.rt_calibrate_module(4, new sbyte[] { 25, 25, 25, 25 }, new sbyte[] { 30, 30 }));
                 string held = File.ReadAllText(state).Replace(" ", "");
                 Assert.Contains("\"cell_slope_offset\":[[98,410],[98,410],[98,410],[98,410]]", held);
                 Assert.Contains("\"coarse_offset\":-500,\"precise_offset\":2000", held);
@@ -56,12 +57,14 @@ namespace configuration_monitoring.tests
         }
 
         [Fact]
-        public void cell_voltages_that_do_not_follow_the_calibration_points_stop_the_run()
+        public void a_short_reference_list_or_cell_voltages_that_do_not_follow_the_calibration_points_stop_the_run()
         {
             Environment.SetEnvironmentVariable("GPIB_STATE_FILE", "");
             using (standin rt = new standin("rt_module_standin.py", "--id 4"))
             {
                 main_form_class window = test_folder.window_on(rt.port);
+                Assert.False(window.rt_calibrate_module(4, new sbyte[3], new sbyte[2]));
+                Assert.Contains("RT module 4 not calibrated: it needs 4 cell temperatures and 2 PCBA temperatures", window.log_contents);
                 Assert.False(window.rt_calibrate_module(4, new sbyte[4], new sbyte[2]));
                 Assert.Contains("RT calibration stopped at cell voltage slopes and offsets: cell voltage at 3.5 v  is <= cell voltage at 2.5 v + 100", window.log_contents);
             }

@@ -39,7 +39,7 @@ namespace configuration_monitoring.tests
         }
 
         [Fact]
-        public void a_calibration_run_leaves_the_module_holding_what_it_wrote()
+        public void a_calibration_run_leaves_the_module_holding_what_it_wrote_and_a_short_reference_list_writes_nothing()
         {
             string folder = test_folder.make();
             string state = Path.Combine(folder, "xp.json");
@@ -47,6 +47,9 @@ namespace configuration_monitoring.tests
             using (standin xp = new standin("xp_module_standin.py", "--id 2 --state " + state))
             {
                 main_form_class window = test_folder.window_on(xp.port);
+                Assert.False(window.xp_calibrate_module(2, new ushort[] { 3300 }, new sbyte[] { 25, 26, 27, 28 }, new sbyte[] { 30 }));
+                Assert.Contains("XP module 2 not calibrated: it needs 4 cell voltages, 4 cell temperatures and 1 PCBA temperatures", window.log_contents);
+                Assert.Contains("\"cell_voltage_input\":[]", state_of(state));
                 Assert.True(window.xp_calibrate_module(2, new ushort[] { 3300, 3301, 3302, 3303 }, new sbyte[] { 25, 26, 27, 28 }, new sbyte[] { 30 }));
                 Assert.Contains("XP module 2 calibrated", window.log_contents);
                 string held = state_of(state);

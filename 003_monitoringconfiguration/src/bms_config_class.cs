@@ -119,7 +119,7 @@ namespace monitoring_configuration
         int configuration_version;
         string creation_date;
         string creator;
-        string password;
+        internal string password;
         int xml_length;
         int calculated_xml_length;
         string xml_hash;

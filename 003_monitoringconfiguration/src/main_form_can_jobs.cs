@@ -34,6 +34,8 @@ namespace monitoring_configuration
             can_menu.DropDownItems.Add(logging);
             can_menu.DropDownItems.Add("S&top Monitoring", null, delegate { stop_can_monitoring(); });
             menu_strip.Items.Add(can_menu);
+            // the monitor's threads would keep the program running after its window closes
+            FormClosed += delegate { if (can_monitor != null) stop_can_monitoring(); };
         }
 
         /// <summary>A bms_can_class for the shown configuration.</summary>
@@ -111,13 +113,13 @@ namespace monitoring_configuration
             return CAN_BIT_RATES[index];
         }
 
-        /// <summary>Logging is taken up by the next start; turning it off stops a running log.</summary>
+        /// <summary>Logging on or off is taken up by the next start; a running log goes on until Stop.</summary>
         public void set_can_logging(bool on)
         {
             can_logging = on;
             if (!on && can_monitor != null)
                 can_monitor.disable_can_logging();
-            log("CAN logging " + (on ? "on, to " + user_view.data_logging_directory + " from the next start" : "off"));
+            log("CAN logging " + (on ? "on, to " + user_view.data_logging_directory : "off") + " from the next start");
         }
 
         /// <summary>Closes the adapter.</summary>
@@ -173,7 +175,8 @@ namespace monitoring_configuration
             Monitor.Exit(can_monitor);
             if (new_data)
             {
-                can_bms_grid.Refresh();
+                // repainted, not rebuilt, so the user's place in the rows stays
+                can_bms_grid.Invalidate(true);
                 can_module_grid.Refresh();
             }
         }

@@ -43,10 +43,13 @@ namespace monitoring_configuration
 
             config_grid = new PropertyGrid();
             config_grid.Dock = DockStyle.Fill;
+            config_grid.PropertySort = PropertySort.Categorized;
             set_point_grid = new PropertyGrid();
             set_point_grid.Dock = DockStyle.Fill;
+            set_point_grid.PropertySort = PropertySort.Categorized;
             user_grid = new PropertyGrid();
             user_grid.Dock = DockStyle.Fill;
+            user_grid.PropertySort = PropertySort.Categorized;
 
             TableLayoutPanel grids = new TableLayoutPanel();
             grids.Dock = DockStyle.Fill;
@@ -89,24 +92,15 @@ namespace monitoring_configuration
         public void log(string message)
         {
             string line = DateTime.Now.ToString("HH:mm:ss") + "  " + message.Trim() + Environment.NewLine;
-            string text;
             lock (log_text)
             {
                 log_text.Append(line);
-                text = log_text.ToString();
             }
             Console.Write(line);
             if (log_box.IsHandleCreated && log_box.InvokeRequired)
-                log_box.BeginInvoke((MethodInvoker)delegate { show_log(text); });
+                log_box.BeginInvoke((MethodInvoker)delegate { log_box.AppendText(line); });
             else
-                show_log(text);
-        }
-
-        void show_log(string text)
-        {
-            log_box.Text = text;
-            log_box.SelectionStart = text.Length;
-            log_box.ScrollToCaret();
+                log_box.AppendText(line);
         }
 
         /// <summary>All that was logged so far.</summary>
@@ -214,14 +208,14 @@ namespace monitoring_configuration
         public bool check_password(string password)
         {
             bool ok;
-            try
-            {
-                ok = config.password_ok(password ?? "");
-            }
-            catch (FormatException)
+            if (string.IsNullOrEmpty(config.password))
             {
                 log("The configuration has no password");
                 return true;
+            }
+            try
+            {
+                ok = config.password_ok(password ?? "");
             }
             catch (Exception e)
             {

@@ -186,7 +186,14 @@ namespace monitoring_configuration
                     string order = ask_text("Order", "Sales order number:", false);
                     string quantity = order == null ? null : ask_text("Order", "Quantity:", false);
                     uint count;
-                    if (quantity == null || !uint.TryParse(quantity, out count) || !start_order(part_number, order, count))
+                    if (quantity == null)
+                        return;
+                    if (!uint.TryParse(quantity, out count))
+                    {
+                        log("Quantity " + quantity + " is not a whole number");
+                        return;
+                    }
+                    if (!start_order(part_number, order, count))
                         return;
                 }
             }

@@ -36,8 +36,11 @@ namespace monitoring_configuration
                 byte id, new_id;
                 ushort serial;
                 string serial_text = null;
-                if (ask_module_id(out id) && (serial_text = ask_text("XP module", "New serial number:", false)) != null
-                    && ushort.TryParse(serial_text, out serial) && ask_byte("New module id:", out new_id))
+                if (!ask_module_id(out id) || (serial_text = ask_text("XP module", "New serial number:", false)) == null)
+                    return;
+                if (!ushort.TryParse(serial_text, out serial))
+                    log("Serial number " + serial_text + " refused: a number from 0 to 65535");
+                else if (ask_byte("New module id:", out new_id))
                     run_module_job(delegate { xp_program_module(id, serial, new_id); });
             });
             xp_menu.DropDownItems.Add("R&eset Module...", null, delegate
@@ -53,7 +56,12 @@ namespace monitoring_configuration
         {
             value = 0;
             string text = ask_text("Module", prompt, false);
-            return text != null && byte.TryParse(text.Trim(), out value);
+            if (text == null)
+                return false;
+            if (byte.TryParse(text.Trim(), out value))
+                return true;
+            log(prompt + " " + text + " refused: a number from 0 to 255");
+            return false;
         }
 
         bool ask_module_id(out byte id)
@@ -164,6 +172,13 @@ namespace monitoring_configuration
             if (!xp_find_module(id))
                 return false;
             xp_msg_class xp = (xp_msg_class)module;
+            if (actual_cell_voltages.Length != xp.XP_CELL_BANK_VOLTAGES_LEN / 2 || cell_temperatures.Length != xp.XP_CELL_BANK_TEMP_LEN || pcba_temperatures.Length != xp.XP_PCBA_TEMP_LEN)
+            {
+                log("XP module " + id + " not calibrated: it needs " + xp.XP_CELL_BANK_VOLTAGES_LEN / 2 + " cell voltages, "
+                    + xp.XP_CELL_BANK_TEMP_LEN + " cell temperatures and " + xp.XP_PCBA_TEMP_LEN + " PCBA temperatures");
+                xp.close_port();
+                return false;
+            }
             Array.Copy(actual_cell_voltages, xp.cell_voltage_actual, Math.Min(actual_cell_voltages.Length, xp.cell_voltage_actual.Length));
             Array.Copy(cell_temperatures, xp.cell_temp_actual, Math.Min(cell_temperatures.Length, xp.cell_temp_actual.Length));
             Array.Copy(pcba_temperatures, xp.pcba_temp_actual, Math.Min(pcba_temperatures.Length, xp.pcba_temp_actual.Length));
@@ -268,7 +283,7 @@ namespace monitoring_configuration
                 sbyte[] pcba_t = pcba_temps.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(sbyte.Parse).ToArray();
                 run_module_job(delegate { xp_calibrate_module(id, voltages, cell_t, pcba_t); });
             }
-            catch (FormatException e)
+            catch (Exception e) when (e is FormatException || e is OverflowException)
             {
                 log("Calibration values: " + e.Message);
             }

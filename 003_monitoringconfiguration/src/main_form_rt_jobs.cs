@@ -37,7 +37,7 @@ namespace monitoring_configuration
                     sbyte[] pcba_t = pcba.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(sbyte.Parse).ToArray();
                     run_module_job(delegate { rt_calibrate_module(id, cell_t, pcba_t); });
                 }
-                catch (FormatException e)
+                catch (Exception e) when (e is FormatException || e is OverflowException)
                 {
                     log("Calibration values: " + e.Message);
                 }
@@ -99,6 +99,12 @@ namespace monitoring_configuration
             if (!rt_find_module(id))
                 return false;
             rt_msg_class rt = (rt_msg_class)module;
+            if (cell_temperatures.Length != 4 || pcba_temperatures.Length != 2)
+            {
+                log("RT module " + id + " not calibrated: it needs 4 cell temperatures and 2 PCBA temperatures");
+                rt.close_port();
+                return false;
+            }
             Array.Copy(cell_temperatures, rt.cell_temp_actual, Math.Min(cell_temperatures.Length, rt.cell_temp_actual.Length));
             Array.Copy(pcba_temperatures, rt.pcba_temp_actual, Math.Min(pcba_temperatures.Length, rt.pcba_temp_actual.Length));
             gpib_communication_class gpib = new gpib_communication_class(CHROMA_ADDRESS, POWER_SUPPLY_ADDRESS, GPIB_COMMAND_DELAY);

@@ -181,6 +181,11 @@ namespace zenrolio
                             throw new Exception("Unknown start address in firmware file - " + file_data[current_line]);   // Unknown start address
                         }
                     }
+                    else if (file_data[current_line].StartsWith("q"))
+                    {
+                        // A terminator before @FFE0 ends the file without a vector frame.
+                        terminator_found = true;
+                    }
                     else
                     {
                         build_code_frame();
