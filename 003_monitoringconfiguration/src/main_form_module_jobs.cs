@@ -60,7 +60,7 @@ namespace monitoring_configuration
                 return false;
             if (byte.TryParse(text.Trim(), out value))
                 return true;
-            log(prompt + " " + text + " refused: a number from 0 to 255");
+            log(prompt.TrimEnd(':') + " " + text + " refused: a number from 0 to 255");
             return false;
         }
 
