@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using monitoring_configuration;
 using Xunit;
 
@@ -21,6 +22,12 @@ namespace configuration_monitoring.tests
         static string shipped_frames
         {
             get { return Path.Combine(test_folder.application_folder, "stubs", "one_bms_four_modules.txt"); }
+        }
+
+        static void pump_events(int milliseconds)
+        {
+            for (DateTime end = DateTime.Now.AddMilliseconds(milliseconds); DateTime.Now < end; Thread.Sleep(20))
+                Application.DoEvents();
         }
 
         [Fact]
@@ -47,6 +54,16 @@ namespace configuration_monitoring.tests
             Assert.True(can.new_data_rxed[0]);
 
             window.Show();
+            // the BMS grid's rows are painted again while the bus sends, so its values follow the bus
+            Form can_form = window.OwnedForms[0];
+            int row_paints = 0;
+            foreach (Control view in can_form.Controls.OfType<PropertyGrid>().Single().Controls)
+                foreach (Control rows in view.Controls)
+                    rows.Paint += delegate { ++row_paints; };
+            pump_events(1000);
+            row_paints = 0;
+            pump_events(1500);
+            Assert.True(row_paints > 0);
             window.Close();
             Assert.Null(window.can_monitor);
             Assert.Contains("CAN monitoring stopped", window.log_contents);

@@ -175,8 +175,8 @@ namespace monitoring_configuration
             Monitor.Exit(can_monitor);
             if (new_data)
             {
-                // repainted, not rebuilt, so the user's place in the rows stays
-                can_bms_grid.Invalidate(true);
+                // repainted, not rebuilt, so the user's place in the rows stays; the rows are drawn a level below the grid's children
+                foreach (Control view in can_bms_grid.Controls) view.Invalidate(true);
                 can_module_grid.Refresh();
             }
         }
