@@ -77,6 +77,11 @@ namespace configuration_monitoring.tests
             main_form_class window = window_on_bus(frames);
             Assert.Equal("250", window.detect_can_bus_speed());
             Assert.Contains("CAN bus speed: 250 kbit/s", window.log_contents);
+
+            // a second BMS's frame comes last on the bus; the first BMS is still heard
+            File.AppendAllText(frames, "185#FF01544C41313233\n");
+            window.config_view.number_of_bmses = 2;
+            Assert.Equal("250", window.detect_can_bus_speed());
         }
 
         [Fact]

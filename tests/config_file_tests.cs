@@ -52,6 +52,7 @@ namespace configuration_monitoring.tests
             string folder = test_folder.make();
             string file = Path.Combine(folder, "saved.xml");
             Assert.True(window.save_config_file(file, null, ""));
+            Assert.Contains("#define DisCANbusPCMonitor", File.ReadAllText(Path.ChangeExtension(file, ".h")));
 
             string edited = Path.Combine(folder, "edited.xml");
             File.WriteAllText(edited, File.ReadAllText(file).Replace("<no_of_batteries>4<", "<no_of_batteries>5<"));

@@ -30,7 +30,8 @@ namespace configuration_monitoring.tests
             byte[] code = pattern(300, 1);
             byte[] vector = pattern(32, 3);
             vector[0x1F] = 0x40;
-            File.WriteAllText(Path.Combine(folder, "PN12345_rev2.txt"), "@4A00\n" + hex_lines(code) + "@FFE0\n" + hex_lines(vector) + "q\n");
+            // the data lines end in a space, as some tools write them
+            File.WriteAllText(Path.Combine(folder, "PN12345_rev2.txt"), "@4A00\n" + hex_lines(code).Replace(Environment.NewLine, " \n") + "@FFE0\n" + hex_lines(vector).Replace(Environment.NewLine, " \n") + "q\n");
             return code.Concat(vector).ToArray();
         }
 
@@ -149,7 +150,7 @@ namespace configuration_monitoring.tests
         {
             string folder = test_folder.make();
             string file = Path.Combine(folder, "module.txt");
-            File.WriteAllText(file, "@C000\n" + hex_lines(pattern(600, 5)) + "@FFE0\n" + hex_lines(pattern(32, 9)) + "q\n");
+            File.WriteAllText(file, "@C000\n" + hex_lines(pattern(600, 5)).Replace(Environment.NewLine, " \n") + "@FFE0\n" + hex_lines(pattern(32, 9)) + "q\n");
             main_form_class window = test_folder.window();
             Assert.True(window.check_battery_firmware_file(file));
             Assert.Contains("code frame: address C000, sequence 0, length 512", window.log_contents);

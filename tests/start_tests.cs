@@ -49,6 +49,7 @@ namespace configuration_monitoring.tests
         {
             PropertyDescriptor descriptor = TypeDescriptor.GetProperties(view)[property];
             Assert.True(descriptor.Converter.CanConvertFrom(typeof(string)));
+            Assert.False(descriptor.Converter.CanConvertFrom(typeof(DateTime)));
             descriptor.SetValue(view, descriptor.Converter.ConvertFromString(null, System.Globalization.CultureInfo.CurrentCulture, text));
             return descriptor.GetValue(view);
         }

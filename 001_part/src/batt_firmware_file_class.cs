@@ -116,10 +116,10 @@ public class batt_firmware_file_class
         // ends there and parse sees the same line next.
         if (file_data[current_line].StartsWith("@") || file_data[current_line].StartsWith("q"))
             return false;
-        // Repeated or trailing spaces give empty tokens. They are skipped below but still count
-        // towards the 16-token limit. An empty line gives one empty token and is consumed with no
-        // bytes.
-        string[] a = file_data[current_line].Split(separator);
+        // Leading and trailing spaces are trimmed first; repeated spaces give empty tokens. They
+        // are skipped below but still count towards the 16-token limit. An empty line gives one
+        // empty token and is consumed with no bytes.
+        string[] a = file_data[current_line].Trim().Split(separator);
         if ((a.Length > 0) && (a.Length <= MAX_LINE_LENGTH))
         {
             byte c;

@@ -265,9 +265,9 @@ public unsafe partial class bms_can_class : canusb_class, IDisposable
             can_id_htbl.Add(can_id, key_obj);
         }
 
-        // The upper bound is inclusive, so 618 through 618 + n/7 registers n/7 + 1 ids; 20 modules
-        // give 618, 619 and 620.
-        for (can_id = 618; can_id <= (uint)(618 + no_of_batteries_monitored / 7); ++can_id)
+        // The upper bound is inclusive, so 618 through 618 + (n-1)/7 registers one id per seven
+        // modules; 20 modules give 618, 619 and 620, and 70 end at 627, below the 628 ids.
+        for (can_id = 618; can_id <= (uint)(618 + (no_of_batteries_monitored - 1) / 7); ++can_id)
         {
             key_obj = new key_class(618, can_id - 618);
             can_id_htbl.Add(can_id, key_obj);
@@ -425,14 +425,14 @@ public unsafe partial class bms_can_class : canusb_class, IDisposable
                         // known_can_packet.
                         local_new_data_rxed[bms_number] = true;
 
-                        // new_data_rxed is written only under this lock. Because
-                        // local_new_data_rxed is cleared after every copy, only the BMS of the
-                        // frame just parsed stays flagged and all others read false.
+                        // new_data_rxed is written only under this lock. Flags are only
+                        // added, so a BMS stays flagged when another BMS's frame comes after
+                        // its own.
                         Monitor.Enter(this);
 
                         for (int i = 0; i < MAX_NO_BMS; ++i)
                         {
-                            new_data_rxed[i] = local_new_data_rxed[i];
+                            new_data_rxed[i] |= local_new_data_rxed[i];
 
                             local_new_data_rxed[i] = false;
                         }

@@ -333,7 +333,7 @@ public class config_set_point_view_class
     [Category("8.2 Set Points - Alarms")]
     [DisplayName("Cell Over Voltage Alarm")]
     [Description("Cell Voltage limit for alarm condition (3800 - 4000 mV).\r\nResults in Opening Contactor.")]
-    [OrderedPropertyGrid.PropertyOrder(30)]
+    [OrderedPropertyGrid.PropertyOrder(35)]
     [ReadOnly(false)]
     [TypeConverter(typeof(StringSourceConverter12))]
     public ushort alarm_limit_over_volt
@@ -497,7 +497,7 @@ public class config_set_point_view_class
     [Category("8.3 Set Points - Shutdown")]
     [DisplayName("Cell Critically Discharged Shutdown")]
     [Description("Cell Under Voltage limit for shutdown condition (2000 - 2200 mV).\r\nResults in Opening Contactor.")]
-    [OrderedPropertyGrid.PropertyOrder(20)]
+    [OrderedPropertyGrid.PropertyOrder(25)]
     [ReadOnly(false)]
     [TypeConverter(typeof(StringSourceConverter11))]
     public ushort shutdown_limit_under_volt

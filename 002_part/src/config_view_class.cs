@@ -943,6 +943,6 @@ using OrderedPropertyGrid;
         {
             public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
             {
-                return (source_type == typeof(string) || base.CanConvertFrom(source_type));
+                return (source_type == typeof(string) || base.CanConvertFrom(context, source_type));
             }
         }

@@ -21,7 +21,7 @@ public class BmsDelayTypeConverter : UInt32Converter
     // String is always accepted. Every other source type gets whatever answer the base
     // TypeConverter gives.
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -39,7 +39,7 @@ public class BmsRetryTypeConverter : UInt32Converter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -57,7 +57,7 @@ public class DelayCommandTypeConverter : UInt32Converter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -78,7 +78,7 @@ public class StringSourceConverter01 : ByteConverter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -95,7 +95,7 @@ public class StringSourceConverter02 : ByteConverter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -111,7 +111,7 @@ public class StringSourceConverter03 : UInt16Converter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -124,7 +124,7 @@ public class StringSourceConverter04 : UInt16Converter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -137,7 +137,7 @@ public class StringSourceConverter05 : ByteConverter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -150,7 +150,7 @@ public class StringSourceConverter06 : ByteConverter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -163,7 +163,7 @@ public class StringSourceConverter07 : ByteConverter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -176,7 +176,7 @@ public class StringSourceConverter08 : ByteConverter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -189,7 +189,7 @@ public class StringSourceConverter09 : ByteConverter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -202,7 +202,7 @@ public class StringSourceConverter10 : UInt16Converter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -215,7 +215,7 @@ public class StringSourceConverter11 : UInt16Converter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -228,7 +228,7 @@ public class StringSourceConverter12 : UInt16Converter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -245,7 +245,7 @@ public class StringSourceConverter13 : UInt16Converter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -259,7 +259,7 @@ public class StringSourceConverter14 : UInt16Converter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -273,7 +273,7 @@ public class StringSourceConverter15 : UInt16Converter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -286,7 +286,7 @@ public class StringSourceConverter16 : ByteConverter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -300,7 +300,7 @@ public class StringSourceConverter17 : UInt16Converter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -313,7 +313,7 @@ public class StringSourceConverter18 : ByteConverter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -326,7 +326,7 @@ public class StringSourceConverter19 : ByteConverter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -339,7 +339,7 @@ public class StringSourceConverter20 : ByteConverter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -352,7 +352,7 @@ public class StringSourceConverter21 : UInt16Converter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -365,7 +365,7 @@ public class StringSourceConverter22 : UInt16Converter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -383,7 +383,7 @@ public class StringSourceConverter23 : SByteConverter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -396,7 +396,7 @@ public class StringSourceConverter24 : SByteConverter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -409,7 +409,7 @@ public class StringSourceConverter25 : SByteConverter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -424,7 +424,7 @@ public class StringSourceConverter26 : SByteConverter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -437,7 +437,7 @@ public class StringSourceConverter27 : SByteConverter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -450,7 +450,7 @@ public class StringSourceConverter28 : SByteConverter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -463,7 +463,7 @@ public class StringSourceConverter29 : UInt16Converter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -476,7 +476,7 @@ public class StringSourceConverter30 : UInt16Converter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -489,7 +489,7 @@ public class StringSourceConverter31 : ByteConverter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -502,7 +502,7 @@ public class StringSourceConverter32 : Int16Converter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;
@@ -519,7 +519,7 @@ public class StringSourceConverter33 : UInt16Converter
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(source_type))
+    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
       CanConvert = true;
     else
       CanConvert = false;

@@ -68,13 +68,14 @@ namespace monitoring_configuration
             try
             {
                 ObjectQuery oq = new ObjectQuery("SELECT * FROM Win32_PrintJob");
-                ManagementObjectSearcher mos = new ManagementObjectSearcher(oq);
-                ManagementObjectCollection objCol = mos.Get();
-
-                foreach (ManagementObject strt in objCol)
+                using (ManagementObjectSearcher mos = new ManagementObjectSearcher(oq))
+                using (ManagementObjectCollection objCol = mos.Get())
                 {
-                    string tmp_string = strt["Name"].ToString().Trim();
-                    if (tmp_string.Contains(printer_name)) return true;
+                    foreach (ManagementObject strt in objCol)
+                    {
+                        string tmp_string = strt["Name"].ToString().Trim();
+                        if (tmp_string.Contains(printer_name)) return true;
+                    }
                 }
 
             }
@@ -107,14 +108,16 @@ namespace monitoring_configuration
 
 
             // print the part number
-            Process p = new Process();
-            p.StartInfo.CreateNoWindow = false;
-            p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-            p.StartInfo.FileName = @"print_label.bat";
-            p.Start();
-            // Waits up to printer_check_queue_time milliseconds for the batch, then sleeps the
-            // same again, so 3000 gives up to 6 seconds in total.
-            p.WaitForExit((int)printer_check_queue_time);
+            using (Process p = new Process())
+            {
+                p.StartInfo.CreateNoWindow = false;
+                p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                p.StartInfo.FileName = @"print_label.bat";
+                p.Start();
+                // Waits up to printer_check_queue_time milliseconds for the batch, then sleeps the
+                // same again, so 3000 gives up to 6 seconds in total.
+                p.WaitForExit((int)printer_check_queue_time);
+            }
             Thread.Sleep((int)printer_check_queue_time);
             part_number_to_print = part_number;
 
@@ -144,7 +147,8 @@ namespace monitoring_configuration
             filename = filename + "_"+dt;
 
 
-            using (StreamWriter sw = new StreamWriter(filename))
+            // appended, so a second record of the order within the same second keeps the first
+            using (StreamWriter sw = new StreamWriter(filename, true))
             {                 
                 // Each record is one CSV line of quoted serial, part number and timestamp.
                 sw.WriteLine("\"" +

@@ -96,10 +96,11 @@ namespace secure
                 //closing files
                 if(fi !=null)
                     fi.Close();
-                if(f_out !=null)
-                    f_out.Close();
+                //the crypto stream writes through to f_out, so it is closed first
                 if(crypto_out!=null)
                     crypto_out.Close();
+                if(f_out !=null)
+                    f_out.Close();
 
             }//end of finally
 

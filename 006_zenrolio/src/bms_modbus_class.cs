@@ -1307,8 +1307,8 @@ namespace zenrolio
         rx_msg.got_expected_response = false;
         rx_crc_match = false;
         rx_timeout = 100;
-        rx_timer.Change(rx_timeout, -1);
         rx_timer_expired = false;
+        rx_timer.Change(rx_timeout, -1);
         ch = 0;
         do
         {

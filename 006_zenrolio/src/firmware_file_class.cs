@@ -75,7 +75,7 @@ namespace zenrolio
                     break;
                 }
 
-                str_array = file_data[current_line++].Split(separator);      // get the next line and break it up by the separator
+                str_array = file_data[current_line++].Trim().Split(separator);      // get the next line, trimmed, and break it up by the separator
 
 
                 if (str_array.Length <= 0 || str_array.Length > MAX_LINE_LENGTH)
@@ -85,8 +85,8 @@ namespace zenrolio
                 {
                     byte data_byte;
 
-                    // Tokens that are not hex, such as empty ones from repeated or trailing
-                    // spaces, are dropped without error.
+                    // Tokens that are not hex, such as empty ones from repeated spaces, are
+                    // dropped without error.
                     if (Byte.TryParse(str_array[i], NumberStyles.HexNumber, null, out data_byte))
                         single_frame_data[cnt++] = data_byte;
                 }
@@ -121,7 +121,7 @@ namespace zenrolio
                     break;
                 }
 
-                str_array = file_data[current_line++].Split(separator);      // get the next line and break it up by the separator
+                str_array = file_data[current_line++].Trim().Split(separator);      // get the next line, trimmed, and break it up by the separator
 
 
                 if (str_array.Length <= 0 || str_array.Length > MAX_LINE_LENGTH)

@@ -65,8 +65,8 @@ namespace zenrolio
         public void open_chroma()
         {
             this.open();
-            // open() only ever sets the found flags to true, so an earlier successful open still
-            // leaves chroma_found set here.
+            // open() clears the found flags before its scan, so only a load found by this scan
+            // passes.
             if (chroma_found == false)
             {
                 throw new Exception("expected Chroma device with primary address : "+this.chroma_63203_primary_address.ToString()+"\r\nbut not found on the gpib bus ");
@@ -93,7 +93,11 @@ namespace zenrolio
         {
             try
             {
-                // A new Board is created on every open, and the previous one is not disposed here.
+                this.chroma_found = false;
+                this.power_supply_found = false;
+                // A new Board is created on every open, and the previous one is disposed first.
+                if (gpib_obj != null)
+                    gpib_obj.Dispose();
                 gpib_obj = new NationalInstruments.NI4882.Board();
                 // Interface clear puts every device in a known state before FindListeners polls
                 // the bus.

@@ -418,7 +418,7 @@ namespace zenrolio
         public modbus_communication_class()
         {
             ports = null;
-            port = null;
+            close_port();
             port_open = false;
             tx_msg = new generic_msg();
             rx_msg = new generic_msg();
@@ -446,9 +446,10 @@ namespace zenrolio
         /// </summary>
         ~modbus_communication_class()
         {
-            // Finalizers run on the finalizer thread at an unknown time; because port is static, a
-            // collected instance can close a port another instance is still using.
-            close_port();
+            // Finalizers run on the finalizer thread at an unknown time; port is static, so only
+            // an instance that still has it open closes it.
+            if (port_open)
+                close_port();
         }
 
         /// <summary>

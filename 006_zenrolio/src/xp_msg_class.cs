@@ -103,11 +103,10 @@ namespace zenrolio
             read_index = 0;
             rx_crc_match = false;
             
-            // The one-shot timer is armed before rx_timer_expired is cleared. If the timer fires
-            // between the two, the reset hides it, so the loop runs until rx_max_data bytes
-            // arrive.
-            rx_timer.Change(rx_timeout, -1);
+            // rx_timer_expired is cleared before the one-shot timer is armed, so an expiry
+            // cannot be reset and lost.
             rx_timer_expired = false;
+            rx_timer.Change(rx_timeout, -1);
             while (!rx_timer_expired)
             {
                 if (port.BytesToRead > 0)
