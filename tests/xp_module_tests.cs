@@ -27,6 +27,13 @@ namespace configuration_monitoring.tests
                 Assert.Contains("XP_READ_MODULE_VOLTAGE_SUM_CELLS = 13202 mV", log);
                 Assert.Contains("XP_READ_CELL_BANK_TEMP = 24 24 25 25 C", log);
                 Assert.Contains("XP_READ_PCBA_TEMP = 31 C", log);
+
+                // the first read's link is collected during a second read, and leaves its port alone
+                bool again = false;
+                System.Threading.Thread reading = new System.Threading.Thread(() => again = window.xp_read_module(3));
+                reading.Start();
+                while (!reading.Join(5)) { GC.Collect(); GC.WaitForPendingFinalizers(); }
+                Assert.True(again);
             }
             using (standin xp = new standin("xp_module_standin.py", "--id 3 --model 6"))
             {

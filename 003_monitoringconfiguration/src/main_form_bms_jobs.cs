@@ -77,9 +77,6 @@ namespace monitoring_configuration
         /// </summary>
         bool open_serial_link(modbus_communication_class link, int baud_rate)
         {
-            // the window closes its links itself; a finalizer run later would close the port,
-            // which is static, under the next job
-            GC.SuppressFinalize(link);
             try
             {
                 link.get_serial_ports(user_view.only_use_com_port);

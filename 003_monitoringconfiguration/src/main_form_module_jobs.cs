@@ -93,9 +93,6 @@ namespace monitoring_configuration
         {
             module = link;
             module_id = id;
-            // the window closes its links itself; a finalizer run later would close the port,
-            // which is static, under the next job
-            GC.SuppressFinalize(link);
             try
             {
                 link.get_serial_ports(user_view.only_use_com_port);

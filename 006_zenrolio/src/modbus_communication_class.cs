@@ -621,7 +621,7 @@ namespace zenrolio
             if (port != null)
             {
                 // port is static, so closing it here closes the one port shared by every instance
-                // of this class, including from the finalizer of any single instance.
+                // of this class.
                 port.Close();
                 port = null;
                 port_open = false;
