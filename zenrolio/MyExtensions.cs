@@ -18,9 +18,9 @@ namespace zenrolio
             {
                 switch (reg)
                 {
-                    // For xp_msg_class, some XP registers share values with RT enum members. Those
-                    // RT members are mapped to the XP label here.
-                    case modbus_communication_class.Reg_Name.RT_READ_DIRECT_MODULE_VOLTAGE:
+                    // Some XP registers share their values with RT members, whose names ToString()
+                    // may give, so each XP register's label is given here.
+                    case modbus_communication_class.Reg_Name.XP_SERIAL_NO:
                         {
                             full_name = "XP_SERIAL_NO";
                             break;
@@ -50,15 +50,12 @@ namespace zenrolio
                             full_name = "XP_READ_CELL_BANK_VOLTAGES";
                             break;
                         }
-                    // The label comes from the shared address and not from the enum member name.
-                    case modbus_communication_class.Reg_Name.RT_SET_PRECISE_CHARGE_CURRENT_SLOPE:  // same address as xp_read_cell_bank_temp
+                    case modbus_communication_class.Reg_Name.XP_READ_CELL_BANK_TEMP:
                         {
                             full_name = "XP_READ_CELL_BANK_TEMP";
                             break;
                         }
-                    // This RT member shares its value with the XP module current register, so it
-                    // is labelled as module current and not as cell bank voltages.
-                    case modbus_communication_class.Reg_Name.RT_READ_CELL_BANK_VOLTAGES:
+                    case modbus_communication_class.Reg_Name.XP_READ_MODULE_CURRENT:
                         {
                             full_name = "XP_READ_MODULE_CURRENT";
                             break;
@@ -78,9 +75,7 @@ namespace zenrolio
                             full_name = "XP_CELL_TEMP_CALIBRATION_INPUT";
                             break;
                         }
-                    // RT_MODULE_ID and XP_MODULE_ID share one value, so the RT member gets the XP
-                    // label.
-                    case modbus_communication_class.Reg_Name.RT_MODULE_ID: // same as XP_MODULE_ID
+                    case modbus_communication_class.Reg_Name.XP_MODULE_ID:
                         {
                             full_name = "XP_MODULE_ID";
                             break;

@@ -20,9 +20,7 @@ namespace zenrolio
         {
             switch (this.tx_msg.cmd_name)
             {
-                // The establish step is tagged with RT_SERIAL_NO as its command name, so this case
-                // handles the establish reply.
-                case modbus_communication_class.Reg_Name.RT_SERIAL_NO: // BMS_UPDATE_ESTABLISH
+                case modbus_communication_class.Reg_Name.BMS_FLASHING_INIT_COMMUNICATION: // BMS_UPDATE_ESTABLISH
                     {
                         // The reply must start with 0x21 followed by the establish code 0x40.
                         if ((rxed_data[0] == 0x21) &&
@@ -94,7 +92,7 @@ namespace zenrolio
             this.rx_max_data = 6;
             // cmd_name is set after transmitting, and parse_rxed_bms_flashing_msg later uses it to
             // pick the reply check.
-            this.tx_msg.cmd_name = modbus_communication_class.Reg_Name.RT_SERIAL_NO;
+            this.tx_msg.cmd_name = modbus_communication_class.Reg_Name.BMS_FLASHING_INIT_COMMUNICATION;
         }
         public void discard_input()
             { 

@@ -190,16 +190,16 @@ namespace zenrolio
                     {
                         switch (tx_msg.reg_addr)
                         {
-                            case (UInt16)Reg_Name.RT_MODULE_ID:
+                            case (UInt16)Reg_Name.XP_MODULE_ID:
                                 rx_msg.got_expected_response = true;
                                 break;
-                            case (UInt16)Reg_Name.XP_CURRENT_CALIBRATION_INPUT:
+                            case (UInt16)Reg_Name.XP_SERIAL_NO:
                                 rx_msg.got_expected_response = true;
                                 break;
                             case (UInt16)Reg_Name.XP_CELL_VOLTAGE_CALIBRATION_INPUT:
                                 rx_msg.got_expected_response = true;
                                 break;
-                            case (UInt16)Reg_Name.RT_SET_CELL_TEMP_DIFFERENCE:
+                            case (UInt16)Reg_Name.XP_PCBA_TEMP_CALIBRATION_INPUT:
                                 rx_msg.got_expected_response = true;
                                 break;
                         }
@@ -214,7 +214,7 @@ namespace zenrolio
                     {
                         switch (tx_msg.reg_addr)
                         {
-                            case (UInt16)Reg_Name.RT_READ_SERIAL_NO_MSB:
+                            case (UInt16)Reg_Name.XP_SERIAL_NO:
                                 rx_msg.got_expected_response = true;
                                 rx_msg.serial_no[0] = rxed_data[3];
                                 rx_msg.serial_no[1] = rxed_data[4];
@@ -307,7 +307,7 @@ namespace zenrolio
                                     rx_msg.cell_bank_temp[i] = (sbyte)(signed_temp);
                                 }
                                 break;
-                            case (UInt16)Reg_Name.XP_MODULE_CURRENT_DC_POLARITY:
+                            case (UInt16)Reg_Name.XP_READ_MODULE_CURRENT:
                                 rx_msg.got_expected_response = true;
                                 rx_msg.module_current = (Int16)((rxed_data[3] << 8)
                                                 | rxed_data[4]);
@@ -471,7 +471,7 @@ namespace zenrolio
         }
         public override void read_serial_no(byte dev_id)
         {
-            transmit_read_multiple_reg(dev_id, Reg_Name.RT_READ_DIRECT_MODULE_VOLTAGE, 2);
+            transmit_read_multiple_reg(dev_id, Reg_Name.XP_SERIAL_NO, 2);
         }
         public override void read_soc(byte dev_id)
         {
@@ -493,11 +493,11 @@ namespace zenrolio
         }
         public override void read_cell_bank_temps(byte dev_id)
         {
-            transmit_read_multiple_reg(dev_id, Reg_Name.RT_SET_PRECISE_CHARGE_CURRENT_SLOPE, (byte)(XP_CELL_BANK_TEMP_LEN* 2));
+            transmit_read_multiple_reg(dev_id, Reg_Name.XP_READ_CELL_BANK_TEMP, (byte)(XP_CELL_BANK_TEMP_LEN* 2));
         }
         public override void read_module_current(byte dev_id)
         {
-            transmit_read_multiple_reg(dev_id, Reg_Name.RT_READ_CELL_BANK_VOLTAGES, 2);
+            transmit_read_multiple_reg(dev_id, Reg_Name.XP_READ_MODULE_CURRENT, 2);
 
         }
         public override void read_pcba_temps(byte dev_id)
@@ -597,7 +597,7 @@ namespace zenrolio
                     data_bytes_index++;
                 }
             }
-            transmit_write_multiple_reg(dev_id, Reg_Name.RT_SET_CELL_TEMP_DIFFERENCE, (byte)(sizeof_DATA_BYTE_ARRAY_XP * 2), data_bytes);
+            transmit_write_multiple_reg(dev_id, Reg_Name.XP_PCBA_TEMP_CALIBRATION_INPUT, (byte)(sizeof_DATA_BYTE_ARRAY_XP * 2), data_bytes);
         }
         public override void pcba_temp_calibration_signal(byte dev_id)
         {
@@ -628,7 +628,7 @@ namespace zenrolio
         
         public override void update_serial_no(byte dev_id)
         {
-            transmit_write_multiple_reg(dev_id, Reg_Name.RT_READ_DIRECT_MODULE_VOLTAGE, 2, serial_no_to_be_updated);
+            transmit_write_multiple_reg(dev_id, Reg_Name.XP_SERIAL_NO, 2, serial_no_to_be_updated);
         }
         public override void update_module_id(byte dev_id)
         {
@@ -638,7 +638,7 @@ namespace zenrolio
             // The reply to this write comes from the old dev_id, since tx_msg.address is changed
             // only after transmitting. Later reads and the address check then expect the new id.
             tx_msg.module_id_new = module_id_to_be_updated;
-            transmit_write_multiple_reg(dev_id, Reg_Name.RT_MODULE_ID, 2, data_bytes);
+            transmit_write_multiple_reg(dev_id, Reg_Name.XP_MODULE_ID, 2, data_bytes);
             tx_msg.address = module_id_to_be_updated;
             use_same_id_for_enter_exit_calibration = false; //for exit calibration cmd, the addrress should be module_id_to_be_updated
         }
