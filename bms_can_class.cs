@@ -1,6 +1,6 @@
 using System;
 using System.Threading;
-using System.Runtime.InteropServices;     // for MarshalAs attribute
+using System.Runtime.InteropServices;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -142,7 +142,7 @@ public unsafe partial class bms_can_class : canusb_class, IDisposable
 
 
     public bms_can_class(string baud_rate, int rx_queue_size, int rx_queue_check_time, byte no_of_batteries_monitored, byte MAX_NO_BMS,
-        [MarshalAs(UnmanagedType.U1)] bool uev_18_xp_battery, [MarshalAs(UnmanagedType.U1)] bool u27_36xp_battery, [MarshalAs(UnmanagedType.U1)] bool p40_24ep_battery)
+        bool uev_18_xp_battery, bool u27_36xp_battery, bool p40_24ep_battery)
         : base(rx_queue_size)
     {
         // MAX_NO_BMS is static and reassigned here, so the most recently constructed instance sets
@@ -447,7 +447,6 @@ public unsafe partial class bms_can_class : canusb_class, IDisposable
         }
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     private bool parse_rev1_bms_can_msg()
     {
         if (can_id_htbl.TryGetValue(msg.id, out key_obj))
@@ -529,7 +528,6 @@ public unsafe partial class bms_can_class : canusb_class, IDisposable
         return known_can_id_rxed;
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     private bool parse_can_msg()
     {
         // Find the key to get its parsed CAN message ID
@@ -1183,7 +1181,6 @@ public unsafe partial class bms_can_class : canusb_class, IDisposable
     /// result goes into known_can_id_rxed, which the parsers return, so a rejected frame counts as
     /// not parsed and do_work never indexes with the raw number.
     /// </summary>
-    [return: MarshalAs(UnmanagedType.U1)]
     private bool known_can_packet()
     {
         uint tmp_bms_number = bms_number;

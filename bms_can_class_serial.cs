@@ -12,7 +12,6 @@ public unsafe partial class bms_can_class
     /// voltage type as 0 or 1 and each revision as two decimal digits (0..99), rev2 codes the
     /// voltage type as 1..3 and each revision as two hex nibbles. bms_number is left as it is.
     /// </summary>
-    [return: MarshalAs(UnmanagedType.U1)]
     private bool sniff_packet_can_hw_fw_version_rev2()
     {
         int* can_ptr = (int*)marshal_can_obj;

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;                // needed because of the TypeConverter class
 using System.ComponentModel.Design.Serialization;
-using System.Runtime.InteropServices;
 
 
 /// <summary>
@@ -11,21 +10,11 @@ using System.Runtime.InteropServices;
 /// </summary>
 public class BmsDelayTypeConverter : UInt32Converter
 {
-  /// <summary>
-  /// MarshalAs U1 only affects how the bool is marshalled to unmanaged callers, as one byte.
-  /// Managed callers see an ordinary bool.
-  /// </summary>
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
     // String is always accepted. Every other source type gets whatever answer the base
     // TypeConverter gives.
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 
@@ -35,15 +24,9 @@ public class BmsDelayTypeConverter : UInt32Converter
 /// </summary>
 public class BmsRetryTypeConverter : UInt32Converter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 
@@ -53,15 +36,9 @@ public class BmsRetryTypeConverter : UInt32Converter
 /// </summary>
 public class DelayCommandTypeConverter : UInt32Converter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 
@@ -74,15 +51,9 @@ public class DelayCommandTypeConverter : UInt32Converter
 /// </summary>
 public class StringSourceConverter01 : ByteConverter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 /// <summary>
@@ -91,15 +62,9 @@ public class StringSourceConverter01 : ByteConverter
 /// </summary>
 public class StringSourceConverter02 : ByteConverter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 /// <summary>
@@ -107,132 +72,72 @@ public class StringSourceConverter02 : ByteConverter
 /// </summary>
 public class StringSourceConverter03 : UInt16Converter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 public class StringSourceConverter04 : UInt16Converter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 public class StringSourceConverter05 : ByteConverter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 public class StringSourceConverter06 : ByteConverter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 public class StringSourceConverter07 : ByteConverter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 public class StringSourceConverter08 : ByteConverter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 public class StringSourceConverter09 : ByteConverter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 public class StringSourceConverter10 : UInt16Converter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 public class StringSourceConverter11 : UInt16Converter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 public class StringSourceConverter12 : UInt16Converter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 /// <summary>
@@ -241,135 +146,75 @@ public class StringSourceConverter12 : UInt16Converter
 /// </summary>
 public class StringSourceConverter13 : UInt16Converter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 
 public class StringSourceConverter14 : UInt16Converter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 
 public class StringSourceConverter15 : UInt16Converter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 public class StringSourceConverter16 : ByteConverter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 
 public class StringSourceConverter17 : UInt16Converter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 public class StringSourceConverter18 : ByteConverter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 public class StringSourceConverter19 : ByteConverter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 public class StringSourceConverter20 : ByteConverter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 public class StringSourceConverter21 : UInt16Converter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 public class StringSourceConverter22 : UInt16Converter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 
@@ -379,134 +224,74 @@ public class StringSourceConverter22 : UInt16Converter
 /// </summary>
 public class StringSourceConverter23 : SByteConverter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 public class StringSourceConverter24 : SByteConverter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 public class StringSourceConverter25 : SByteConverter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 
 
 public class StringSourceConverter26 : SByteConverter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 public class StringSourceConverter27 : SByteConverter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 public class StringSourceConverter28 : SByteConverter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 public class StringSourceConverter29 : UInt16Converter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 public class StringSourceConverter30 : UInt16Converter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 public class StringSourceConverter31 : ByteConverter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 public class StringSourceConverter32 : Int16Converter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
 /// <summary>
@@ -515,14 +300,8 @@ public class StringSourceConverter32 : Int16Converter
 /// </summary>
 public class StringSourceConverter33 : UInt16Converter
 {
-  [return: MarshalAs(UnmanagedType.U1)]
-    public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
+  public override bool CanConvertFrom(ITypeDescriptorContext context, Type source_type)
   {
-    bool CanConvert;
-    if (source_type == typeof(string) || base.CanConvertFrom(context, source_type))
-      CanConvert = true;
-    else
-      CanConvert = false;
-    return CanConvert;
+    return source_type == typeof(string) || base.CanConvertFrom(context, source_type);
   }
 }
