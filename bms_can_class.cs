@@ -91,7 +91,7 @@ public unsafe partial class bms_can_class : canusb_class, IDisposable
 
     private byte no_of_batteries_monitored;
 
-    private bool uev_18_xp_battery, u27_x36p_battery, p40_24ep_battery;
+    private bool uev_18_xp_battery, u27_36xp_battery, p40_24ep_battery;
 
     private Thread data_log_worker;
 

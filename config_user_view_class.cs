@@ -32,14 +32,11 @@ public class config_user_view_class
     _production = false;
 
     // The folders start as a single space rather than null, so readers get a non-null string
-    // before any folder is chosen.
-    String nul;
-    nul = " ";
-
-    // These fields are written directly, bypassing the Directory.Exists check the setters apply.
-    _bms_firmware_directory = nul;
-    _flashed_orders_directory = nul;
-    _data_logging_directory = nul;
+    // before any folder is chosen. These fields are written directly, bypassing the
+    // Directory.Exists check the setters apply.
+    _bms_firmware_directory = " ";
+    _flashed_orders_directory = " ";
+    _data_logging_directory = " ";
 
   }
 

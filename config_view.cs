@@ -603,12 +603,10 @@ using OrderedPropertyGrid;
                 }
 
                 //temp low charge
-                SByte _vv = this._alarm_low_temp_threshold_charge;
-                SByte _ww = this._warn_low_temp_threshold_charge;
                 // Low temperature limits fall from warning to alarm to shutdown. The clamp ranges
                 // overlap at the edges: a charge warning clamped to 2 and an alarm clamped to 2
                 // are equal, so the check rejects them.
-                if (_vv >= _ww)
+                if (_alarm_low_temp_threshold_charge >= _warn_low_temp_threshold_charge)
                 {
                     exception = true;
                     warning_message.Append(string.Format("Low Temperature Alarm - Charge ({0}) >= Low Temperature Warning - Charge ({1})\r\n", alarm_low_temp_threshold_charge, warn_low_temp_threshold_charge));

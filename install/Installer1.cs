@@ -137,11 +137,10 @@ namespace install
 				{
 					// The quotes keep a path with spaces as one argument: install
 					// "C:\App\configuration_monitoring.exe".
-					String mis_arg = command + command_file + "\"";
 					ProcessStartInfo psi = new ProcessStartInfo(NGen);
 					try
 					{
-						psi.Arguments = mis_arg;
+						psi.Arguments = command + command_file + "\"";
 						psi.UseShellExecute = false;
 						psi.CreateNoWindow = true;
 						psi.RedirectStandardOutput = true;

@@ -41,9 +41,9 @@ namespace monitoring_configuration
                 ManagementObjectSearcher mos = new ManagementObjectSearcher(oq);
                 ManagementObjectCollection objCol = mos.Get();
 
-                foreach (ManagementObject strt in objCol)
+                foreach (ManagementObject printer in objCol)
                 {
-                    string tmp_string = strt["Name"].ToString().Trim();
+                    string tmp_string = printer["Name"].ToString().Trim();
                     // This is a substring match on the trimmed name, so a shorter configured name
                     // can match several printers.
                     if (tmp_string.Contains(printer_name)) return;
@@ -71,9 +71,9 @@ namespace monitoring_configuration
                 using (ManagementObjectSearcher mos = new ManagementObjectSearcher(oq))
                 using (ManagementObjectCollection objCol = mos.Get())
                 {
-                    foreach (ManagementObject strt in objCol)
+                    foreach (ManagementObject job in objCol)
                     {
-                        string tmp_string = strt["Name"].ToString().Trim();
+                        string tmp_string = job["Name"].ToString().Trim();
                         if (tmp_string.Contains(printer_name)) return true;
                     }
                 }

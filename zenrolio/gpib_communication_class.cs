@@ -18,7 +18,7 @@ namespace zenrolio
         public Boolean chroma_found;
         public String chroma_name;
         public string chroma_mode;
-        public byte power_supply_primary_adderss;
+        public byte power_supply_primary_address;
         public int power_supply_idx;
         public Boolean power_supply_found;
         public String power_supply_name;
@@ -32,7 +32,7 @@ namespace zenrolio
         public gpib_communication_class(byte chroma_address,byte power_supply_address,int delay_cmd_to_gpib_devices)
         {
             this.chroma_63203_primary_address = chroma_address;
-            this.power_supply_primary_adderss = power_supply_address;
+            this.power_supply_primary_address = power_supply_address;
             this.expected_count = 2;
             this.chroma_idx = 0;
             this.chroma_found = false;
@@ -56,11 +56,9 @@ namespace zenrolio
         }
         public string read_gpib_response(Address gpib_add)
         {
-            string temp_response;
             // The reply keeps its trailing newline, so callers trim it with spaces before
             // comparing.
-            temp_response = (string)gpib_obj.ReadString(gpib_add);
-            return temp_response;
+            return gpib_obj.ReadString(gpib_add);
         }
         public void open_chroma()
         {
@@ -82,7 +80,7 @@ namespace zenrolio
             this.open();
             if (power_supply_found == false)
             {
-                throw new Exception("expected Power Supply device with primary address : " + this.power_supply_primary_adderss.ToString() + "\r\nbut not found on the gpib bus ");
+                throw new Exception("expected Power Supply device with primary address : " + this.power_supply_primary_address.ToString() + "\r\nbut not found on the gpib bus ");
             }
             this.send_gpib_cmd(this.gpib_devices_collection[this.power_supply_idx], "*IDN?");
             this.power_supply_name = this.read_gpib_response(this.gpib_devices_collection[this.power_supply_idx]);
@@ -118,7 +116,7 @@ namespace zenrolio
                         this.chroma_idx = i;
                         this.chroma_found = true;
                     }
-                    if (this.power_supply_primary_adderss == gpib_devices_collection[i].PrimaryAddress)
+                    if (this.power_supply_primary_address == gpib_devices_collection[i].PrimaryAddress)
                     {
                         this.power_supply_idx = i;
                         this.power_supply_found = true;
@@ -146,7 +144,7 @@ namespace zenrolio
                 throw new Exception("disposing gpio " + ex.Message);
             }
         }
-        public void constant_current_load(string load_currrent)
+        public void constant_current_load(string load_current)
         {
             try
             {
@@ -167,27 +165,27 @@ namespace zenrolio
                 //ser current A setting 
                 this.send_gpib_cmd(this.gpib_devices_collection[this.chroma_idx], "CURR:STAT A");
                 Thread.Sleep(this.delay_cmd_to_gpib_devices);
-                // The readback must match load_currrent as an exact string, so the caller has to
+                // The readback must match load_current as an exact string, so the caller has to
                 // format the value as the load echoes it. For example, "2" fails if the load
                 // answers "2.00".
-                this.send_gpib_cmd(this.gpib_devices_collection[this.chroma_idx], "CURR:STAT:L1 " + load_currrent);
+                this.send_gpib_cmd(this.gpib_devices_collection[this.chroma_idx], "CURR:STAT:L1 " + load_current);
                 Thread.Sleep(this.delay_cmd_to_gpib_devices);
                 this.send_gpib_cmd(this.gpib_devices_collection[this.chroma_idx], "CURR:STAT:L1?");
                 Thread.Sleep(this.delay_cmd_to_gpib_devices);
                 string temp_str = this.read_gpib_response(this.gpib_devices_collection[this.chroma_idx]);
                 temp_str = temp_str.Trim(spaces);
-                if (String.Compare(temp_str,load_currrent) != 0)
+                if (String.Compare(temp_str,load_current) != 0)
                 {
                     throw new Exception("Couldn't set load current value"+temp_str);
                 }
                 // set current B setting 
-                this.send_gpib_cmd(this.gpib_devices_collection[this.chroma_idx], "CURR:STAT:L2 " + load_currrent);
+                this.send_gpib_cmd(this.gpib_devices_collection[this.chroma_idx], "CURR:STAT:L2 " + load_current);
                 Thread.Sleep(this.delay_cmd_to_gpib_devices);
                 this.send_gpib_cmd(this.gpib_devices_collection[this.chroma_idx], "CURR:STAT:L2?");
                 Thread.Sleep(this.delay_cmd_to_gpib_devices);
                 temp_str = this.read_gpib_response(this.gpib_devices_collection[this.chroma_idx]);
                 temp_str = temp_str.Trim(spaces);
-                if (String.Compare(temp_str, load_currrent) != 0)
+                if (String.Compare(temp_str, load_current) != 0)
                 {
                     throw new Exception("Couldn't set load current value" + temp_str);
                 }
@@ -201,7 +199,7 @@ namespace zenrolio
             }
             
         }
-        public void power_supply_current_charge(string charge_currrent,string charge_voltage)
+        public void power_supply_current_charge(string charge_current,string charge_voltage)
         {
             try
             {
@@ -223,8 +221,8 @@ namespace zenrolio
                     throw new Exception("Couldn't set charge voltage " + read_str);
                 }
                 // set the current
-                decimal charge_current_desired = Convert.ToDecimal(charge_currrent);
-                this.send_gpib_cmd(this.gpib_devices_collection[this.power_supply_idx], "SOUR:CURR " + charge_currrent);
+                decimal charge_current_desired = Convert.ToDecimal(charge_current);
+                this.send_gpib_cmd(this.gpib_devices_collection[this.power_supply_idx], "SOUR:CURR " + charge_current);
                 Thread.Sleep(this.delay_cmd_to_gpib_devices);
                 this.send_gpib_cmd(this.gpib_devices_collection[this.power_supply_idx], "SOUR:CURR?");
                 Thread.Sleep(this.delay_cmd_to_gpib_devices);
@@ -253,7 +251,7 @@ namespace zenrolio
                 diff_current *= 10; // *0.10  = 10% 
                 if (diff_current >  1)   
                 {
-                    throw new Exception("Measured current "+read_str+"different from charge current "+charge_currrent);
+                    throw new Exception("Measured current "+read_str+"different from charge current "+charge_current);
                 }
 
             }
