@@ -633,8 +633,8 @@ namespace monitoring_configuration
                 // update the calculated length and check sum
                 //
                 var user_elements = from el in config_tree.Elements() where el.Name.ToString() == "user" select el;
-                var user_xls_lenth_hash_elements = from child_el in user_elements.Elements() where (child_el.Name.ToString() == "xml_length" || child_el.Name.ToString() == "xml_hash") select child_el;
-                foreach (XElement el in user_xls_lenth_hash_elements)
+                var user_xml_length_hash_elements = from child_el in user_elements.Elements() where (child_el.Name.ToString() == "xml_length" || child_el.Name.ToString() == "xml_hash") select child_el;
+                foreach (XElement el in user_xml_length_hash_elements)
                 {
                     switch (el.Name.ToString())
                     {

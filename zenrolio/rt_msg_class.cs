@@ -37,7 +37,7 @@ namespace zenrolio
             switch (rx_msg.function)
             {
 
-                case 0x03:
+                case MODBUS_READ_HOLDING_REGISTERS:
 
                     rx_msg.num_reg_lsb = rxed_data[2];
 
@@ -56,7 +56,7 @@ namespace zenrolio
                             // Data starts at byte 3, after address, function and byte count.
                             case (ushort)Reg_Name.RT_SERIAL_NO:
                                 rx_msg.got_expected_response = true;
-                                for (i = 0; i < 12; i++)
+                                for (i = 0; i < READ_SERIAL_NO_LEN; i++)
                                 {
                                     rx_msg.serial_no[i] = rxed_data[i + 3];
                                 }
@@ -68,7 +68,7 @@ namespace zenrolio
 
                             case (ushort)Reg_Name.RT_READ_BATTERY_MODEL:
                                 rx_msg.got_expected_response = true;
-                                for (i = 0; i < 12; i++)
+                                for (i = 0; i < READ_BATTERY_MODEL_LEN; i++)
                                 {
                                     rx_msg.model[i] = rxed_data[i + 3];
                                 }
@@ -126,7 +126,7 @@ namespace zenrolio
 
                             case (ushort)Reg_Name.RT_READ_MODULE_CURRENT:
                                 rx_msg.got_expected_response = true;
-                                rx_msg.module_current = (Int32)(BitConverter.ToInt32(rxed_data, 3));
+                                rx_msg.module_current = BitConverter.ToInt32(rxed_data, 3);
                                 // The module reports charge as positive, so the sign is flipped to
                                 // make discharge positive. Only the coarse value is flipped;
                                 // precise_current keeps the module's sign.
@@ -134,7 +134,7 @@ namespace zenrolio
                                 rx_msg.coarse_current = rx_msg.module_current;
                                 // The 8-byte reply holds two little-endian Int32 values: coarse at
                                 // bytes 3..6 and precise at bytes 7..10.
-                                rx_msg.precise_current = (Int32)(BitConverter.ToInt32(rxed_data, 7));
+                                rx_msg.precise_current = BitConverter.ToInt32(rxed_data, 7);
 
                                 break;
 
@@ -144,7 +144,7 @@ namespace zenrolio
 
                     break;
 
-                case 0x10:
+                case MODBUS_PRESET_MULTIPLE_REGISTERS:
 
                     rx_msg.num_reg_lsb = rxed_data[5];
                     // A write reply echoes the register address big-endian in bytes 2..3 and the
@@ -240,7 +240,7 @@ namespace zenrolio
 
             switch (tx_msg.function)
             {
-                case 0x03:
+                case MODBUS_READ_HOLDING_REGISTERS:
 
                     txed_data[0] = tx_msg.address;
                     txed_data[1] = tx_msg.function;
@@ -265,7 +265,7 @@ namespace zenrolio
                     break;
 
 
-                case 0x10:
+                case MODBUS_PRESET_MULTIPLE_REGISTERS:
                     txed_data[0] = tx_msg.address;
                     txed_data[1] = tx_msg.function;
                     txed_data[2] = (byte)((tx_msg.reg_addr >> 8) & 0xff);
@@ -304,7 +304,7 @@ namespace zenrolio
             // The calibration mode register takes 2 registers. Entering sets 0x80 in the second
             // byte; exiting writes all zeros.
             byte[] cmd = new byte[] { 0x00,  0x80, 0x00, 0x00 };
-            transmit_rt_write_multiple_reg(dev_id, Reg_Name.RT_SET_CALIBRATION_MODE, 4, cmd);
+            transmit_rt_write_multiple_reg(dev_id, Reg_Name.RT_SET_CALIBRATION_MODE, SET_CALIBRATION_MODE_LEN, cmd);
 
         }
 
@@ -312,7 +312,7 @@ namespace zenrolio
         {
             byte[] cmd = new byte[] { 0x00, 0x00, 0x00, 0x00 }; 
 
-            transmit_rt_write_multiple_reg(dev_id, Reg_Name.RT_SET_CALIBRATION_MODE, 4, cmd);
+            transmit_rt_write_multiple_reg(dev_id, Reg_Name.RT_SET_CALIBRATION_MODE, SET_CALIBRATION_MODE_LEN, cmd);
 
 
         }
@@ -387,7 +387,7 @@ namespace zenrolio
                 }
             }
 
-            transmit_rt_write_multiple_reg(dev_id, Reg_Name.RT_SET_CELL_VOLTAGE_SLOPE_OFFSET, 16, cmd);
+            transmit_rt_write_multiple_reg(dev_id, Reg_Name.RT_SET_CELL_VOLTAGE_SLOPE_OFFSET, SET_CELL_VOLTAGE_SLOPE_OFFSET_LEN, cmd);
 
         }
 
@@ -556,7 +556,7 @@ namespace zenrolio
                 cmd[i] = (byte)(cell_temp_actual[i] - rx_msg.cell_bank_temp[i]);
             }
 
-            transmit_rt_write_multiple_reg(dev_id, Reg_Name.RT_SET_CELL_TEMP_DIFFERENCE, 4, cmd);
+            transmit_rt_write_multiple_reg(dev_id, Reg_Name.RT_SET_CELL_TEMP_DIFFERENCE, SET_CELL_TEMP_DIFFERENCE_LEN, cmd);
         }
 
         public override void update_pcba_temp_difference(byte dev_id)
@@ -568,7 +568,7 @@ namespace zenrolio
                 cmd[i] = (byte)(pcba_temp_actual[i] - rx_msg.pcba_temp[i]);
             }
 
-            transmit_rt_write_multiple_reg(dev_id, Reg_Name.RT_SET_PCBA_TEMP_DIFFERENCE, 2, cmd);
+            transmit_rt_write_multiple_reg(dev_id, Reg_Name.RT_SET_PCBA_TEMP_DIFFERENCE, SET_PCBA_TEMP_DIFFERENCE_LEN, cmd);
         }
         public override void update_coarse_discharge_current_offset(byte dev_id)
         {
@@ -590,7 +590,7 @@ namespace zenrolio
             rx_max_data = 8;
 
             tx_msg.address = dev_id;
-            tx_msg.function = 0x10;
+            tx_msg.function = MODBUS_PRESET_MULTIPLE_REGISTERS;
 
             tx_msg.reg_addr = (ushort)cmd;
             tx_msg.num_reg_msb = 0;
@@ -619,7 +619,7 @@ namespace zenrolio
             rx_max_data = (byte)(3 + len + 2);
 
             tx_msg.address = dev_id;
-            tx_msg.function = 0x03;
+            tx_msg.function = MODBUS_READ_HOLDING_REGISTERS;
             tx_msg.reg_addr = (ushort)cmd;
             tx_msg.num_reg_msb = 0;
             tx_msg.num_reg_lsb = (byte)(len / 2);
@@ -704,51 +704,51 @@ namespace zenrolio
         }
         public override void read_serial_no(byte  dev_id)
         {
-            transmit_rt_read_multiple_reg(dev_id, Reg_Name.RT_SERIAL_NO, 12);
+            transmit_rt_read_multiple_reg(dev_id, Reg_Name.RT_SERIAL_NO, READ_SERIAL_NO_LEN);
         }
 
         public override void read_model(byte  dev_id)
         {
-            transmit_rt_read_multiple_reg(dev_id, Reg_Name.RT_READ_BATTERY_MODEL, 12);  
+            transmit_rt_read_multiple_reg(dev_id, Reg_Name.RT_READ_BATTERY_MODEL, READ_BATTERY_MODEL_LEN);  
 
         }
 
         public override void read_direct_module_voltage(byte dev_id)
         {
-            transmit_rt_read_multiple_reg(dev_id, Reg_Name.RT_READ_DIRECT_MODULE_VOLTAGE, 2);
+            transmit_rt_read_multiple_reg(dev_id, Reg_Name.RT_READ_DIRECT_MODULE_VOLTAGE, READ_DIRECT_MODULE_VOLTAGE_LEN);
         }
 
         public override void read_module_voltage_sum_cells(byte dev_id)
         {
-            transmit_rt_read_multiple_reg(dev_id, Reg_Name.RT_READ_MODULE_VOLTAGE_SUM_CELLS, 2);
+            transmit_rt_read_multiple_reg(dev_id, Reg_Name.RT_READ_MODULE_VOLTAGE_SUM_CELLS, READ_MODULE_VOLTAGE_SUM_CELLS_LEN);
         }
 
         public override void read_soc(byte dev_id)
         {
             // This is one register (2 bytes); only the second byte is kept as the charge level.
-            transmit_rt_read_multiple_reg(dev_id, Reg_Name.RT_READ_SOC, 2);
+            transmit_rt_read_multiple_reg(dev_id, Reg_Name.RT_READ_SOC, READ_SOC_LEN);
         }
 
         public override void read_module_current(byte dev_id)
         {
             // This is 4 registers, holding the coarse and precise Int32 values.
-            transmit_rt_read_multiple_reg(dev_id, Reg_Name.RT_READ_MODULE_CURRENT, 8);
+            transmit_rt_read_multiple_reg(dev_id, Reg_Name.RT_READ_MODULE_CURRENT, RT_READ_MODULE_CURRENT_LEN);
         }
 
         public override void read_cell_bank_voltages(byte dev_id)
         {
-            transmit_rt_read_multiple_reg(dev_id, Reg_Name.RT_READ_CELL_BANK_VOLTAGES, 8);
+            transmit_rt_read_multiple_reg(dev_id, Reg_Name.RT_READ_CELL_BANK_VOLTAGES, RT_READ_CELL_BANK_VOLTAGES_LEN);
 
         }
 
         public override void read_cell_bank_temps(byte dev_id)
         {
-            transmit_rt_read_multiple_reg(dev_id, Reg_Name.RT_READ_CELL_BANK_TEMP, 4);
+            transmit_rt_read_multiple_reg(dev_id, Reg_Name.RT_READ_CELL_BANK_TEMP, RT_READ_CELL_BANK_TEMP_LEN);
         }
 
         public override void read_pcba_temps(byte dev_id)
         {
-            transmit_rt_read_multiple_reg(dev_id, Reg_Name.RT_READ_PCBA_TEMP, 2);
+            transmit_rt_read_multiple_reg(dev_id, Reg_Name.RT_READ_PCBA_TEMP, READ_PCBA_TEMP_LEN);
         }
 
 

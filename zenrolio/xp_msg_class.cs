@@ -169,7 +169,7 @@ namespace zenrolio
 
             switch (rx_msg.function)
             {
-                case 0x05:
+                case MODBUS_FORCE_SINGLE_COIL:
                     // For a single-coil write the module echoes the command, so only a reply
                     // identical to the sent frame counts as success.
                     if (is_tx_rx_equal(tx_len) == true)//if command exactly same then it indicates echoing of command in response
@@ -177,7 +177,7 @@ namespace zenrolio
                         rx_msg.got_expected_response = true;
                     }
                     break;
-                case 0x10:
+                case MODBUS_PRESET_MULTIPLE_REGISTERS:
                     rx_msg.num_reg_lsb = rxed_data[5];
                     rx_msg.reg_addr = (UInt16)((rxed_data[3] & 0x00FF)
                                 | (rxed_data[2] & 0x00FF) << 8);
@@ -205,7 +205,7 @@ namespace zenrolio
                         }
                     }
                     break;
-                case 0x03:
+                case MODBUS_READ_HOLDING_REGISTERS:
                     rx_msg.num_reg_lsb = rxed_data[2];
                     // In a read reply the byte count is twice the registers asked for, so 6
                     // registers must come back as 12 bytes.
@@ -247,7 +247,7 @@ namespace zenrolio
                                 break;
                             case (UInt16)Reg_Name.XP_READ_BATTERY_MODEL:
                                 rx_msg.got_expected_response = true;
-                                Array.Copy(rxed_data, 3, rx_msg.model, 0, 12);
+                                Array.Copy(rxed_data, 3, rx_msg.model, 0, READ_BATTERY_MODEL_LEN);
                                 // The lengths are first reset to the default layout. Only the 'V'
                                 // and '6' models widen them to 12 voltage bytes, 6 cell temps and
                                 // 2 PCBA temps. The read routines use these lengths afterwards, so
@@ -256,26 +256,26 @@ namespace zenrolio
                                 XP_CELL_BANK_TEMP_LEN = 4;
                                 XP_PCBA_TEMP_LEN = 1;
 
-                                if (rx_msg.model[10] == '1')
+                                if (rx_msg.model[MODEL_CHAR_POSITION] == '1')
                                 {
                                     battery_type = _BATTERY_TYPE.U112Xp;
                                 }
-                                else if (rx_msg.model[10] == '4')
+                                else if (rx_msg.model[MODEL_CHAR_POSITION] == '4')
                                 {
                                     battery_type = _BATTERY_TYPE.U2412Xp;
                                 }
-                                else if (rx_msg.model[10] == '7')
+                                else if (rx_msg.model[MODEL_CHAR_POSITION] == '7')
                                 {
                                     battery_type = _BATTERY_TYPE.U2712Xp;
                                 }
-                                else if (rx_msg.model[10] == 'V')
+                                else if (rx_msg.model[MODEL_CHAR_POSITION] == 'V')
                                 {
                                     battery_type = _BATTERY_TYPE.UEv18Xp;
                                     XP_CELL_BANK_VOLTAGES_LEN = 12;
                                     XP_CELL_BANK_TEMP_LEN = 6;
                                     XP_PCBA_TEMP_LEN = 2;
                                 }
-                                else if (rx_msg.model[10] == '6')
+                                else if (rx_msg.model[MODEL_CHAR_POSITION] == '6')
                                 {
                                     battery_type = _BATTERY_TYPE.U2736Xp;
                                     XP_CELL_BANK_VOLTAGES_LEN = 12;
@@ -467,25 +467,25 @@ namespace zenrolio
 
         public override void read_model(byte dev_id)
         {
-            transmit_read_multiple_reg(dev_id, Reg_Name.XP_READ_BATTERY_MODEL, 12);
+            transmit_read_multiple_reg(dev_id, Reg_Name.XP_READ_BATTERY_MODEL, READ_BATTERY_MODEL_LEN);
         }
         public override void read_serial_no(byte dev_id)
         {
-            transmit_read_multiple_reg(dev_id, Reg_Name.XP_SERIAL_NO, 2);
+            transmit_read_multiple_reg(dev_id, Reg_Name.XP_SERIAL_NO, XP_READ_SERIAL_NO_LEN);
         }
         public override void read_soc(byte dev_id)
         {
-            transmit_read_multiple_reg(dev_id, Reg_Name.XP_READ_SOC, 2);
+            transmit_read_multiple_reg(dev_id, Reg_Name.XP_READ_SOC, READ_SOC_LEN);
         }
         
         public override void read_direct_module_voltage(byte dev_id)
         {
-            transmit_read_multiple_reg(dev_id, Reg_Name.XP_READ_DIRECT_MODULE_VOLTAGE, 2);
+            transmit_read_multiple_reg(dev_id, Reg_Name.XP_READ_DIRECT_MODULE_VOLTAGE, READ_DIRECT_MODULE_VOLTAGE_LEN);
 
         }
         public override void read_module_voltage_sum_cells(byte dev_id)
         {
-            transmit_read_multiple_reg(dev_id, Reg_Name.XP_READ_MODULE_VOLTAGE_SUM_CELLS, 2);
+            transmit_read_multiple_reg(dev_id, Reg_Name.XP_READ_MODULE_VOLTAGE_SUM_CELLS, READ_MODULE_VOLTAGE_SUM_CELLS_LEN);
         }
         public override void read_cell_bank_voltages(byte dev_id)
         {
@@ -497,7 +497,7 @@ namespace zenrolio
         }
         public override void read_module_current(byte dev_id)
         {
-            transmit_read_multiple_reg(dev_id, Reg_Name.XP_READ_MODULE_CURRENT, 2);
+            transmit_read_multiple_reg(dev_id, Reg_Name.XP_READ_MODULE_CURRENT, XP_READ_MODULE_CURRENT_LEN);
 
         }
         public override void read_pcba_temps(byte dev_id)
