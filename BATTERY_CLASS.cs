@@ -340,7 +340,7 @@ public class BATTERY_CLASS
         {
             // One byte maps 0 to 255 onto 0 to 100 percent, so 128 shows as "50.20" and 255 as
             // "100.00".
-            float temp = (float)((uint)StateOfChargeRaw * 100d / 255d);
+            float temp = (float)(StateOfChargeRaw * 100d / 255d);
             return temp.ToString("F2");
         }
 
@@ -353,7 +353,7 @@ public class BATTERY_CLASS
         {
             // Hundredths of the current unit; a negative raw value keeps its sign, so -1234 shows
             // as "-12.34".
-            float temp = (float)((float)_current / 100d);
+            float temp = (float)(_current / 100d);
             return temp.ToString("F2");
         }
 
