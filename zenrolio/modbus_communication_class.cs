@@ -118,8 +118,6 @@ namespace zenrolio
         public int baud_rate;
         public int port_index;
         public byte ch;
-        private EventHandler rx_expected_response_event;
-        private EventHandler rx_negative_response_event;
 
         protected Timer rx_timer;
         protected TimerCallback rx_timer_callback_delegate;
@@ -147,75 +145,12 @@ namespace zenrolio
         /// code in other programs, by writing functions to receive the same event.(Ref: Cpp version)
         /// </summary>
         /// Create and register two events, one when positive response received, other using which application can be intimated with failures
-        public event EventHandler rx_expected_response_handler
-        {
-            add
-            {
-                // Lock-free add: the delegate list is rebuilt with Delegate.Combine and swapped in
-                // only if no other thread changed the field in between; otherwise the loop retries
-                // with the value it just saw. Delegates are immutable, so a raiser holding the old
-                // list is never affected.
-                EventHandler handler = rx_expected_response_event;
-                EventHandler handler2;
-                do
-                {
-                    // handler2 is the snapshot the new list is built from; CompareExchange returns
-                    // the field's current value, and the loop ends only when that equals this
-                    // snapshot, meaning the swap took place.
-                    handler2 = handler;
-                    EventHandler value2 = (EventHandler)System.Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref rx_expected_response_event, value2, handler2);
-                }
-                while ((object)handler != (object)handler2);
-            }
-            remove
-            {
-                // Same compare-and-swap loop as add, but with Delegate.Remove; removing a handler
-                // that was never added leaves the list unchanged and the loop ends after one pass.
-                EventHandler handler = rx_expected_response_event;
-                EventHandler handler2;
-                do
-                {
-                    handler2 = handler;
-                    EventHandler value2 = (EventHandler)System.Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref rx_expected_response_event, value2, handler2);
-                }
-                while ((object)handler != (object)handler2);
-            }
-        }
+        public event EventHandler rx_expected_response_handler;
        
         /// <summary>
         /// To receive the negative response events from DLL
         /// </summary>
-        public event EventHandler rx_negative_response_handler
-        {
-            add
-            {
-                // Same lock-free compare-and-swap pattern as the expected-response event, kept
-                // separate so the two subscriber lists never mix.
-                EventHandler handler = rx_negative_response_event;
-                EventHandler handler2;
-                do
-                {
-                    handler2 = handler;
-                    EventHandler value2 = (EventHandler)System.Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref rx_negative_response_event, value2, handler2);
-                }
-                while ((object)handler != (object)handler2);
-            }
-            remove
-            {
-                EventHandler handler = rx_negative_response_event;
-                EventHandler handler2;
-                do
-                {
-                    handler2 = handler;
-                    EventHandler value2 = (EventHandler)System.Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref rx_negative_response_event, value2, handler2);
-                }
-                while ((object)handler != (object)handler2);
-            }
-        }
+        public event EventHandler rx_negative_response_handler;
 
        
         /// <summary>
@@ -678,14 +613,14 @@ namespace zenrolio
             // The field is read twice, so a handler removed on another thread between the null
             // check and the call can leave it null at the call; copying it to a local first would
             // close that window.
-            if (rx_expected_response_event != null)
-                rx_expected_response_event(this, null);
+            if (rx_expected_response_handler != null)
+                rx_expected_response_handler(this, null);
         }
 
         protected void call_rx_negative_response_handler()
         {
-            if (rx_negative_response_event != null)
-                rx_negative_response_event(this, null);
+            if (rx_negative_response_handler != null)
+                rx_negative_response_handler(this, null);
         }
         /// <summary>
         /// To read battery model from BMS
