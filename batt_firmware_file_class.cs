@@ -119,24 +119,24 @@ public class batt_firmware_file_class
         // Leading and trailing spaces are trimmed first; repeated spaces give empty tokens. They
         // are skipped below but still count towards the 16-token limit. An empty line gives one
         // empty token and is consumed with no bytes.
-        string[] a = file_data[current_line].Trim().Split(separator);
-        if ((a.Length > 0) && (a.Length <= MAX_LINE_LENGTH))
+        string[] tokens = file_data[current_line].Trim().Split(separator);
+        if ((tokens.Length > 0) && (tokens.Length <= MAX_LINE_LENGTH))
         {
-            byte c;
-            for (uint i = 0; i < a.Length; i++)
+            byte data_byte;
+            for (uint i = 0; i < tokens.Length; i++)
             {
-                if (byte.TryParse(a[i], NumberStyles.HexNumber, null, out c))
+                if (byte.TryParse(tokens[i], NumberStyles.HexNumber, null, out data_byte))
                 {
-                    single_frame_data[current_frame_len++] = c;
+                    single_frame_data[current_frame_len++] = data_byte;
                 }
-                else if (!string.IsNullOrWhiteSpace(a[i]))
+                else if (!string.IsNullOrWhiteSpace(tokens[i]))
                 {
                     throw new Exception("Problem address " + file_data[current_line]);
                 }
             }
             return true;
         }
-        else if (a.Length > MAX_LINE_LENGTH)
+        else if (tokens.Length > MAX_LINE_LENGTH)
         {
             throw new Exception("Problem address " + file_data[current_line]);
         }
