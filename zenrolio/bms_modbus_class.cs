@@ -939,7 +939,7 @@ namespace zenrolio
 
         // A customer id of zero reads as the default customer. Any other value reads as
         // CYRAZO_CUSTOMER.
-        if (config_customer_specific_packet.customer_identifier==(UInt16)0)
+        if (config_customer_specific_packet.customer_identifier == 0)
         {
             config_set_point_view_obj.customer_identifier_type=_CUSTOMER_IDENTIFIER_TYPE.VALENCE;
         }
@@ -1210,7 +1210,7 @@ namespace zenrolio
     {
 
         //this command has been sent to us
-        if (rxed_data[6] == rx_msg.num_reg_lsb * 2 && read_index == 11 + rx_msg.num_reg_lsb * 2)
+        if (rxed_data[NUM_BYTES_WRITE] == rx_msg.num_reg_lsb * 2 && read_index == 11 + rx_msg.num_reg_lsb * 2)
         {
             switch (rx_msg.reg_addr)
             {
@@ -1231,7 +1231,7 @@ namespace zenrolio
                     if (rx_msg.num_reg_lsb <= (byte)Marshal.SizeOf(config_packet) / 2)
                     {
                         byte len = (byte)(rx_msg.num_reg_lsb * 2);
-                        get_obj_from_bytes(config_packet, rxed_data, 7, len);
+                        get_obj_from_bytes(config_packet, rxed_data, START_BYTES_WRITE, len);
                         // The bytes were copied into a boxed copy of config_packet, so the field
                         // only changes when it is assigned back from the pinned target here. The
                         // handle must be freed right after, or the box stays pinned.
@@ -1244,7 +1244,7 @@ namespace zenrolio
                     if (rx_msg.num_reg_lsb <= (byte)Marshal.SizeOf(config_set_point_1_packet) / 2)
                     {
                         byte len = (byte)(rx_msg.num_reg_lsb * 2);
-                        get_obj_from_bytes(config_set_point_1_packet, rxed_data, 7, len);
+                        get_obj_from_bytes(config_set_point_1_packet, rxed_data, START_BYTES_WRITE, len);
                         // Same box round trip as for the config packet: copy back from the pinned
                         // target, then free the handle.
                         config_set_point_1_packet = (BMS_CONFIG_SET_POINT_1_PACKET_TYPE)ptr_pinned_obj.Target;
@@ -1256,7 +1256,7 @@ namespace zenrolio
                     if (rx_msg.num_reg_lsb <= (byte)Marshal.SizeOf(config_set_point_2_packet) / 2)
                     {
                         byte len = (byte)(rx_msg.num_reg_lsb * 2);
-                        get_obj_from_bytes(config_set_point_2_packet, rxed_data, 7, len);
+                        get_obj_from_bytes(config_set_point_2_packet, rxed_data, START_BYTES_WRITE, len);
                         // Same box round trip: copy back from the pinned target, then free the
                         // handle.
                         config_set_point_2_packet = (BMS_CONFIG_SET_POINT_2_PACKET_TYPE)ptr_pinned_obj.Target;
@@ -1268,7 +1268,7 @@ namespace zenrolio
                     if (rx_msg.num_reg_lsb <= (byte)Marshal.SizeOf(config_customer_specific_packet) / 2)
                     {
                         byte len = (byte)(rx_msg.num_reg_lsb * 2);
-                        get_obj_from_bytes(config_customer_specific_packet, rxed_data, 7, len);
+                        get_obj_from_bytes(config_customer_specific_packet, rxed_data, START_BYTES_WRITE, len);
                         // Same box round trip: copy back from the pinned target, then free the
                         // handle.
                         config_customer_specific_packet = (BMS_CONFIG_CUSTOMER_SPECIFIC_PACKET_TYPE)ptr_pinned_obj.Target;
@@ -1325,7 +1325,7 @@ namespace zenrolio
                 // lets the parser resync on a noisy or shifted stream.
                 if ((read_index == 1))
                 {
-                    if (ch == 0x03 || ch == 0x10)
+                    if (ch == MODBUS_READ_HOLDING_REGISTERS || ch == MODBUS_PRESET_MULTIPLE_REGISTERS)
                     {
                         read_index++;
                     }
@@ -1350,19 +1350,19 @@ namespace zenrolio
                         // The checksum covers everything from index 0 up to the two CRC bytes, and
                         // the CRC lsb and msb sit just before the CR LF pair.
                         attempt_crc_match(0);
-                        if (rx_crc_match == true && rxed_data[0] == (byte)APP_ID)
+                        if (rx_crc_match == true && rxed_data[ADDRESS_LOC] == APP_ID)
                         {
                             // Only the low byte of the register count is used, so requests are
                             // limited to 255 registers, and the checks in the responders limit
                             // them further.
-                            rx_msg.num_reg_lsb = rxed_data[5];
+                            rx_msg.num_reg_lsb = rxed_data[NUM_REG_LSB];
                             // The register address is big-endian, high byte first.
-                            rx_msg.reg_addr = (UInt16)(rxed_data[2] << 8 | rxed_data[3]);
-                            if (rxed_data[1] == 0x03)
+                            rx_msg.reg_addr = (UInt16)(rxed_data[REG_ADDR_MSB] << 8 | rxed_data[REG_ADDR_LSB]);
+                            if (rxed_data[FUNCTION_LOC] == MODBUS_READ_HOLDING_REGISTERS)
                             {
                                 slave_respond_to_multiple_read_reg_cmd();
                             }
-                            else if (rxed_data[1] == 0x10)
+                            else if (rxed_data[FUNCTION_LOC] == MODBUS_PRESET_MULTIPLE_REGISTERS)
                             {
                                 slave_respond_to_multiple_write_reg_cmd();
                             }
