@@ -1,10 +1,4 @@
 using System;
-using System.CodeDom.Compiler;
-using System.Resources;
-using System.Runtime.CompilerServices;
-using System.Runtime.Versioning;
-using System.Security.Permissions;
-using System.Windows.Forms;
 
 /// <summary>
 /// Each flag is a distinct bit, so several can be set together; Cell_OV plus Cell_UV gives 3.

@@ -1,10 +1,3 @@
-using System.CodeDom.Compiler;
-using System.Resources;
-using System.Runtime.CompilerServices;
-using System.Runtime.Versioning;
-using System.Security.Permissions;
-using System.Windows.Forms;
-
 /// <summary>
 /// Values start at 1; a default-initialised field holds 0, which matches no member.
 /// </summary>

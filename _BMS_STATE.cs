@@ -1,10 +1,3 @@
-using System.CodeDom.Compiler;
-using System.Resources;
-using System.Runtime.CompilerServices;
-using System.Runtime.Versioning;
-using System.Security.Permissions;
-using System.Windows.Forms;
-
 /// <summary>
 /// Higher numbers mean worse states, with UNKNOWN above ALARM at 4.
 /// </summary>

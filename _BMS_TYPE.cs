@@ -1,10 +1,3 @@
-using System.CodeDom.Compiler;
-using System.Resources;
-using System.Runtime.CompilerServices;
-using System.Runtime.Versioning;
-using System.Security.Permissions;
-using System.Windows.Forms;
-
 /// <summary>
 /// No member has value 0, so a default value names no controller.
 /// </summary>

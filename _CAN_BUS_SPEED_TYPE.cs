@@ -1,10 +1,3 @@
-using System.CodeDom.Compiler;
-using System.Resources;
-using System.Runtime.CompilerServices;
-using System.Runtime.Versioning;
-using System.Security.Permissions;
-using System.Windows.Forms;
-
 /// <summary>
 /// The numbers are ordinal codes, not rates: K_BIT_500 is 3, not 500.
 /// </summary>
