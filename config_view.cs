@@ -501,7 +501,6 @@ using OrderedPropertyGrid;
             // that, and the builder grows as needed.
             StringBuilder warning_message = new StringBuilder("", 1000);
             bool exception = false;
-            warning_message = new StringBuilder("", 1000);
 
             {
 
@@ -796,7 +795,6 @@ using OrderedPropertyGrid;
             StringBuilder warning_message;
             warning_message = new StringBuilder("", 1000);
             bool exception = false;
-            warning_message = new StringBuilder("", 1000);
             {
  
                 //cell temp
