@@ -1210,7 +1210,7 @@ namespace zenrolio
     {
 
         //this command has been sent to us
-        if (rxed_data[NUM_BYTES_WRITE] == rx_msg.num_reg_lsb * 2 && read_index == 11 + rx_msg.num_reg_lsb * 2)
+        if (rxed_data[NUM_BYTES_WRITE] == rx_msg.num_reg_lsb * 2 && read_index == WRITE_MULTIPLE_REG_CMD_BASE_LEN + rx_msg.num_reg_lsb * 2)
         {
             switch (rx_msg.reg_addr)
             {
@@ -1344,7 +1344,7 @@ namespace zenrolio
                 // frame.
                 if ((ch == '\n' && ch_p == '\r'))
                 {
-                    if ((read_index >= 10 && read_index < 255))
+                    if ((read_index >= READ_MULTIPLE_REG_CMD_LEN && read_index < 255))
                     {
                         found_packets++;
                         // The checksum covers everything from index 0 up to the two CRC bytes, and
